@@ -1,0 +1,4 @@
+namespace WeldeFen;
+
+/// <summary>Рабочий режим: официант, монитор или ТСД.</summary>
+public enum WorkMode { Waiter, Monitor, Tsd }
