@@ -169,7 +169,7 @@ public sealed class WorkWindow : Window
         }
         else if (!(_prefs.Mode == WorkMode.Tsd && _stack.Count > 0))
         {
-            Push(new TsdModeHost(this, _auth, _layout, _log, fresh: true), "tsd-mode-host");
+            Push(new TsdModeHost(this, _auth, _layout, _log, overlay: true), "tsd-mode-host");
         }
     }
 
@@ -202,7 +202,7 @@ public sealed class WorkWindow : Window
             // TSD mode runs without a WorkSession, so a session left from another mode is ended
             // (not wiped).
             await EndSessionAsync();
-            Navigate(new TsdModeHost(this, _auth, _layout, _log, fresh: false), "tsd-mode-host");
+            Navigate(new TsdModeHost(this, _auth, _layout, _log, overlay: false), "tsd-mode-host");
             return;
         }
 

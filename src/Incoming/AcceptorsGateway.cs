@@ -32,6 +32,12 @@ public sealed class AcceptorsDeniedException : Exception
 /// </summary>
 public sealed class AcceptorsApiException : Exception
 {
+    public AcceptorsApiException(int status, string? code) : base(code ?? "http_" + status)
+    {
+        Status = status;
+        Code = code;
+    }
+
     /// <summary>Код ответа сервера.</summary>
     public int Status { get; }
 

@@ -31,7 +31,7 @@ public static class CancelReasonDialog
         {
             // The toggle compares the whole box text with the preset, so a second tap clears it
             // only while the text is unchanged; after an edit, a tap puts the preset back.
-            presets.Children.Add(Ux.Chip(preset, action: () => text.Text = text.Text == preset ? "" : preset));
+            presets.Children.Add(Ux.Chip(preset, false, null, () => text.Text = text.Text == preset ? "" : preset));
         }
 
         GarvoraDialog? dialog = null;

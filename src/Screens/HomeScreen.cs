@@ -13,6 +13,7 @@ using Garvora.Orders.State;
 using Garvora.Orders.Taking;
 using Garvora.UI.Controls;
 using Garvora.UI.Navigation;
+using WeldeFen.Home;
 using WeldeFen.Lan;
 using WeldeFen.Session;
 using WeldeFen.Strings;
@@ -144,10 +145,10 @@ public sealed class HomeScreen : WorkShell
         var inc = Session.Incoming;
         return new OrderDetailHost(
             CloseOrder, Change, Cancel, Bill, Transfer,
-            accept: inc is null ? null : o => inc.AcceptAsync(o),
-            reject: Session.Incoming is null ? null : o => _ = RejectIncomingAsync(o),
-            forPay: true, pay: Pay,
-            printReceipt: null);
+            OnAccept: inc is null ? null : o => inc.AcceptAsync(o),
+            OnReject: Session.Incoming is null ? null : o => _ = RejectIncomingAsync(o),
+            ServeFlow: true, OnPay: Pay,
+            OnMarkPaid: null);
     }
 
     /// <summary>Reject one incoming order, with an optional reason.</summary>
@@ -223,7 +224,7 @@ public sealed class HomeScreen : WorkShell
             var incoming = Session.Incoming;
             // Each tab's view is built on first use and then reused, so switching tabs keeps its
             // scroll and filter state.
-            _orders ??= new OrdersListView(Session, showFilter: true, showSearch: false, OpenOrder,
+            _orders ??= new OrdersListView(Session, showMine: true, showBrowsing: false, OpenOrder,
                 incoming is null ? null : o => incoming.AcceptAsync(o),
                 Session.Incoming is null ? null : o => _ = RejectIncomingAsync(o));
             _nav.Content = _orders;

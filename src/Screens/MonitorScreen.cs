@@ -15,7 +15,11 @@ namespace WeldeFen.Screens;
 public sealed class MonitorScreen : WorkShell
 {
     public MonitorScreen(WorkWindow window, WorkSession session) : base(window, session, WorkStrings.ModeMonitor)
-        => SetMain(new OrdersListView(session, readOnly: false, showStatuses: true, OpenOrder, null, null));
+    {
+        // The list is built once here with no tabs; the flags differ from the waiter's orders list
+        // to suit a device with no staff member.
+        SetMain(new OrdersListView(session, false, true, OpenOrder));
+    }
 
     protected override IEnumerable<UIElement> HeaderActions()
     {
@@ -27,5 +31,11 @@ public sealed class MonitorScreen : WorkShell
     /// passed as null.
     /// </summary>
     protected override OrderDetailHost DetailHost() => new(
-        CloseOrder, null, null, null, null, null, null, allowChange: false, OpenPayment);
+        CloseOrder,
+        null, null, null,
+        null, null,
+        null,
+        false,
+        OpenPayment,
+        null);
 }

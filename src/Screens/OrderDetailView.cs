@@ -813,18 +813,18 @@ public sealed class OrderDetailView : UserControl
         OrderSummary live,
         string? current)
     {
-        // Only the table schedule allows a cadence; the course chooser below doesn't pass one.
+        // Only the table schedule rolls a past time to tomorrow; the course chooser below doesn't.
         var result = await ScheduleTimeDialog.AskAsync(
             this,
             OrdersStrings.TableScheduleTitle,
             OrdersStrings.TableScheduleHint,
             Coursing.ParseIsoMs(current),
             "order-table-schedule",
-            allowCadence: true);
+            rollToTomorrow: true);
         // A dismissed dialog gives a null result and changes nothing.
         if (result is { } choice)
         {
-            await M.SetTableScheduleAsync(live, choice.Ms);
+            await M.SetTableScheduleAsync(live, choice.Unix);
         }
     }
 
@@ -838,10 +838,11 @@ public sealed class OrderDetailView : UserControl
             OrdersStrings.FireAtTitle(course),
             OrdersStrings.FireAtHint,
             Coursing.ParseIsoMs(current),
-            "order-fire-at");
+            "order-fire-at",
+            rollToTomorrow: false);
         if (result is { } choice)
         {
-            await M.SetCourseFireAtAsync(live, course, choice.Ms);
+            await M.SetCourseFireAtAsync(live, course, choice.Unix);
         }
     }
 

@@ -215,7 +215,7 @@ public abstract class WorkShell : UserControl
     }
 
     protected void OpenPayment(OrderSummary o) =>
-        Window.Push(new PaymentView(Session, o, onDone: () => Window.Pop(), onPaidOff: () => { Window.Pop(); CloseOrder(); }), "payment");
+        Window.Push(new PaymentView(Session, o, back: () => Window.Pop(), done: () => { Window.Pop(); CloseOrder(); }), "payment");
 
     /// Extra banners a specific mode contributes (fiscal, pre-print).
     protected virtual IEnumerable<UIElement> ExtraBanners() => [];
@@ -257,7 +257,7 @@ public abstract class WorkShell : UserControl
             _actions.Children.Add(extra);
         if (WorkMail.Entry(Window, Session) is { } mail)
             _actions.Children.Add(mail);
-        _actions.Children.Add(Ux.IconButton("\uE713", WorkStrings.Settings, action: OpenSettings));
+        _actions.Children.Add(Ux.IconButton("\uE713", WorkStrings.Settings, null, onClick: OpenSettings));
 
         _banners.Children.Clear();
         if (AttentionViews.Banner(Session.Attention, OpenOrderById) is { } attention)
@@ -317,9 +317,9 @@ public abstract class WorkShell : UserControl
         // A Retry button appears only for notices that carry a retry. Dismiss is always present.
         if (n.Retry is not null)
             row.Children.Add(Ux.Button(WorkStrings.Retry, "unconfirmed-retry-" + n.Id,
-                action: () => M.RetryNotice(n.Id)));
+                onClick: () => M.RetryNotice(n.Id)));
         var dismiss = Ux.Button(OrdersStrings.NoticeDismiss, "unconfirmed-dismiss-" + n.Id,
-            action: () => M.DismissNotice(n.Id));
+            onClick: () => M.DismissNotice(n.Id));
         dismiss.Margin = new Thickness(6, 0, 0, 0);
         row.Children.Add(dismiss);
         var banner = new Border
@@ -332,7 +332,7 @@ public abstract class WorkShell : UserControl
     }
 
     protected void OpenPointNetwork() =>
-        Window.Push(new PointNetworkView(Session, onClose: () => Window.Pop()), "point-network");
+        Window.Push(new PointNetworkView(Session, back: () => Window.Pop()), "point-network");
 
     protected void OpenShiftChat()
     {
@@ -340,7 +340,7 @@ public abstract class WorkShell : UserControl
     }
 
     private void OpenSettings() =>
-        Window.Push(new SettingsView(Window, Session, onClose: () => Window.Pop()), "settings");
+        Window.Push(new SettingsView(Window, Session, back: () => Window.Pop()), "settings");
 
     private static FrameworkElement WithMargin(FrameworkElement e) { e.Margin = new Thickness(0, 0, 8, 0); return e; }
 }

@@ -6,11 +6,6 @@ using System.Threading.Tasks;
 namespace WeldeFen.Session;
 
 /// <summary>
-/// Состояние автозапуска: включён ли, можно ли его менять, запакован ли раздел (MSIX).
-/// </summary>
-public sealed record AutostartState(bool Enabled, bool CanChange, bool Packaged);
-
-/// <summary>
 /// Автозапуск раздела с Windows (MSIX = StartupTask "WeldeFenStartup" в
 /// Package.appxmanifest; unpackaged desktop = HKCU ..\Run). Состояние
 /// StartupTask не сводится к вкл/выкл: то, что выключил пользователь или

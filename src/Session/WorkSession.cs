@@ -50,7 +50,7 @@ public sealed class WorkSession : IAsyncDisposable
     private IReadOnlySet<string> _myTables = new HashSet<string>();
     private readonly Dictionary<string, (IReadOnlyList<Reservation> Data, long At)> _reservations = [];
     private long _reservationsAt;
-    private TablesState _tables = new([], true, null, false);
+    private TablesState _tables = new(true, null, [], false);
 
     public WorkSession(AuthServices auth, AppDataLayout layout, WorkMode mode, WorkPrefs prefs, ICoreLog log,
                        Action<Action>? dispatchToUi = null)
