@@ -58,7 +58,7 @@ public sealed record OrderFile
     public string? Source { get; init; }
     public string? QrCode { get; init; }
     public string? QrCodeName { get; init; }
-    public string? TabName { get; init; }
+    public string? TabName { get; set; }
     public string? Notes { get; init; }
     public int? Guests { get; init; }
     public string? CreatedAt { get; init; }
@@ -71,7 +71,7 @@ public sealed record OrderFile
     public OrderWaiter? Waiter { get; init; }
     public OrderWaiterCall? WaiterCall { get; init; }
     public Garvora.Orders.Hall.OrderCustomer? Customer { get; init; }
-    public Garvora.Orders.Hall.OrderDelivery? Delivery { get; init; }
+    public Garvora.Orders.Hall.OrderDelivery? Delivery { get; set; }
     /// <summary>Fire time of each held course: course number → ISO time.</summary>
     public IReadOnlyDictionary<string, string>? KitchenFireAt { get; init; }
     /// <summary>The table's whole-meal schedule (ISO time).</summary>
