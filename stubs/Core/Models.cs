@@ -13,8 +13,8 @@ public sealed record OrderSummary
     public int OrderNumber { get; init; }
     public string LocationId { get; init; } = "";
     public string Status { get; init; } = "new";
-    /// <summary>table, pickup, delivery, site, kiosk, phone, aggregator.</summary>
-    public string OrderType { get; init; } = "table";
+    /// <summary>dine-in, pickup, delivery.</summary>
+    public string OrderType { get; init; } = "dine-in";
     public string? Source { get; init; }
     public string? QrCode { get; init; }
     public string? QrCodeName { get; init; }
@@ -38,13 +38,18 @@ public sealed record OrderSummary
     public bool WaiterCallAcknowledged { get; init; }
     public GuestAllergy? GuestAllergy { get; init; }
     public OrderAcceptanceFacts? AcceptanceFacts { get; init; }
+    /// <summary>The first held course and since when it waits, for the course-hold clocks.</summary>
+    public OrderHold? Hold { get; init; }
 }
+
+/// <summary>A held course of an order and when its wait began (ISO; null while the course before it cooks).</summary>
+public sealed record OrderHold(int Course, string? Since);
 
 /// <summary>Who placed the order and how the waiter was chosen, for the acceptance rules.</summary>
 public sealed record OrderAcceptanceFacts(string? PlacedAt, string? WaiterSource);
 
-/// <summary>A line of an order card: item id, quantity and status code ("s").</summary>
-public sealed record ItemIdRef(string Id, double Qty, string S);
+/// <summary>A line of an order card: item id, quantity, status code ("s") and line id ("l").</summary>
+public sealed record ItemIdRef(string Id, double Qty, string S, string? L = null);
 
 /// <summary>The full order document, one file per order under the location's order folder.</summary>
 public sealed record OrderFile
@@ -54,7 +59,7 @@ public sealed record OrderFile
     public int? OrderRevision { get; init; }
     public string LocationId { get; init; } = "";
     public string Status { get; init; } = "new";
-    public string OrderType { get; init; } = "table";
+    public string OrderType { get; init; } = "dine-in";
     public string? Source { get; init; }
     public string? QrCode { get; init; }
     public string? QrCodeName { get; init; }
@@ -81,6 +86,12 @@ public sealed record OrderFile
     public GuestAllergy? GuestAllergy { get; init; }
     public OrderAcceptanceFacts? AcceptanceFacts { get; init; }
     public string? CancelReason { get; init; }
+    public Garvora.Orders.Signals.CancelledBy? CancelledBy { get; init; }
+    /// <summary>Who accepted the guest's order.</summary>
+    public Garvora.Orders.Logic.AcceptedBy? AcceptedBy { get; init; }
+    /// <summary>Tax added on top of the prices, in percent (the location's at the time of the order).</summary>
+    public double? AddOnTax { get; init; }
+    public IReadOnlyList<OrderPaymentRecord>? Payments { get; init; }
 
     /// <summary>Fields this version doesn't model, kept as they came.</summary>
     [JsonExtensionData]
@@ -93,6 +104,10 @@ public sealed record OrderWaiterCall(bool Active, string? Reason, string? At = n
 
 /// <summary>The last "repeat to kitchen": when, how many times, by whom.</summary>
 public sealed record KitchenReprint(string At, int N, string? By);
+
+/// <summary>A payment taken for the order.</summary>
+public sealed record OrderPaymentRecord(string Method, double Amount, double Tip, string At, double? Received = null,
+    string? ShiftId = null, string? CashierSub = null);
 
 /// <summary>What the POS has done for the order's payment: the precheck print time.</summary>
 public sealed record PosPayment(string? PrecheckAt);
@@ -107,7 +122,7 @@ public sealed record OrderItem
     public double UnitPrice { get; init; }
     public double TotalPrice { get; init; }
     public bool? SoldByWeight { get; init; }
-    /// <summary>new → accepted → cooking → ready → served; or cancelled.</summary>
+    /// <summary>new → accepted → preparing → ready → served; or cancelled, rejected.</summary>
     public string? WorkflowStatus { get; init; }
     public string? Note { get; init; }
     public int GuestNo { get; init; }
@@ -141,6 +156,8 @@ public sealed record LocationInfo
     public string? GuestOrderAcceptance { get; init; }
     /// <summary>Whether guests may order before the order is accepted.</summary>
     public bool? GuestOrdersBeforeAcceptance { get; init; }
+    /// <summary>Discount for paying cash, in percent.</summary>
+    public double? CashDiscountPercent { get; init; }
 }
 
 public sealed record WaiterAppSettings(bool Enabled, IReadOnlyList<string>? Staff = null);

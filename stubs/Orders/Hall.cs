@@ -1,8 +1,16 @@
 // Stand-in for Garvora.Orders.Hall: the hall's documents (tables, menu, waiters, reservations) as
 // the local point stores them. Working replacement.
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
+using Garvora.Auth;
+using Garvora.Auth.Session;
+using Garvora.Core.Json;
 using Garvora.Core.Models;
+using Garvora.Core.Net;
+using Garvora.Core.Signal;
+using Garvora.Orders.Logic;
+using Garvora.Sync;
 
 namespace Garvora.Orders.Hall;
 
@@ -140,8 +148,192 @@ public sealed record TableView(string CodeId, string Name, string LocationId, IR
     public OrderSummary? CallOrder => Orders.FirstOrDefault(o => o.WaiterCallActive);
 }
 
-public static partial class TablesLogic
+/// <summary>What a tap on a table does: open its one order, or choose among several.</summary>
+public abstract record TableTapAction
+{
+    public sealed record Open(OrderSummary Order) : TableTapAction;
+
+    public sealed record Choose : TableTapAction;
+
+    public sealed record New : TableTapAction;
+}
+
+/// <summary>A scanned table code that doesn't lead to one order.</summary>
+public abstract record ScanResult
+{
+    public sealed record Multiple(IReadOnlyList<OrderSummary> Orders) : ScanResult;
+
+    /// <summary>No open order there (Name is the table's, when the code is known).</summary>
+    public sealed record NoOrder(string Code, string? Name) : ScanResult;
+}
+
+public static class TablesLogic
 {
     /// <summary>The order's lines that are ready to serve.</summary>
     public static int ReadyItemCount(OrderSummary order) => order.ItemIds.Count(i => i.S == "ready");
+
+    /// <summary>The tables (of the filtered location) with their open orders.</summary>
+    public static IReadOnlyList<TableView> BuildTables(IReadOnlyList<OrderSummary> orders, IReadOnlyList<TableCode> codes,
+        string? locationFilter, IReadOnlySet<string> myTables) =>
+        codes.Where(c => locationFilter is null || c.LocationId == locationFilter)
+            .Select(c => new TableView(c.Id, c.Name, c.LocationId, OpenOn(orders, c.Id, c.LocationId), myTables.Contains(c.Id)))
+            .ToList();
+
+    /// <summary>The guests of the table's orders; null when none says.</summary>
+    public static int? TableGuests(IReadOnlyList<OrderSummary> orders) =>
+        orders.Any(o => o.Guests is > 0) ? orders.Sum(o => o.Guests ?? 0) : null;
+
+    public static TableTapAction TapAction(TableView t) => t.Orders.Count switch
+    {
+        1 => new TableTapAction.Open(t.Orders[0]),
+        > 1 => new TableTapAction.Choose(),
+        _ => new TableTapAction.New(),
+    };
+
+    /// <summary>
+    /// A scanned QR payload (a link ending in the code, or with ?t= / ?code=) or a typed code,
+    /// matched to a table by id or by name: its one open order, or what else was found.
+    /// </summary>
+    public static (OrderSummary?, ScanResult?) ResolveScan(string text, IReadOnlyList<OrderSummary> orders, string? locationFilter,
+        IReadOnlyList<TableCode> tableCodes)
+    {
+        var code = text.Trim();
+        if (Uri.TryCreate(code, UriKind.Absolute, out var uri))
+        {
+            var query = uri.Query.TrimStart('?').Split('&').Select(p => p.Split('=', 2)).Where(p => p.Length == 2)
+                .FirstOrDefault(p => p[0] is "t" or "code");
+            code = query is not null ? Uri.UnescapeDataString(query[1]) : uri.Segments.LastOrDefault()?.Trim('/') ?? code;
+        }
+        var table = tableCodes.Where(c => locationFilter is null || c.LocationId == locationFilter)
+            .FirstOrDefault(c => string.Equals(c.Id, code, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(c.Name, code, StringComparison.OrdinalIgnoreCase));
+        var open = OpenOn(orders, table?.Id ?? code, table?.LocationId);
+        return open.Count switch
+        {
+            1 => (open[0], null),
+            > 1 => (null, new ScanResult.Multiple(open)),
+            _ => (null, new ScanResult.NoOrder(table?.Id ?? code, table?.Name)),
+        };
+    }
+
+    private static IReadOnlyList<OrderSummary> OpenOn(IReadOnlyList<OrderSummary> orders, string codeId, string? locationId) =>
+        orders.Where(o => string.Equals(o.QrCode, codeId, StringComparison.OrdinalIgnoreCase)
+                && (locationId is null || o.LocationId == locationId) && !OrderStatuses.Closed.Contains(o.Status))
+            .ToList();
+}
+
+public static class HallLogic
+{
+    private static readonly HashSet<string> Over = ["cancelled", "completed", "no_show", "seated"];
+
+    /// <summary>The table's next reservation not yet over, within the coming twelve hours.</summary>
+    public static Reservation? NextTableReservation(IReadOnlyList<Reservation> all, string codeId, long nowMs) =>
+        all.Where(r => (r.CodeId ?? r.TableId) == codeId && !Over.Contains(r.Status)
+                && Coursing.ParseIsoMs(r.Start) is { } start && start + r.DurationMinutes * 60_000L > nowMs && start < nowMs + 12 * 3_600_000L)
+            .OrderBy(r => Coursing.ParseIsoMs(r.Start))
+            .FirstOrDefault();
+}
+
+public static class CdnMenuLang
+{
+    /// <summary>The menu with item names in the language, from its own names, else the given names.</summary>
+    public static CdnMenu Overlay(CdnMenu raw, Core.Orders.MenuNames names, string locale)
+    {
+        CdnMenuItem Item(CdnMenuItem i) => i with
+        {
+            Name = i.Names?.GetValueOrDefault(locale) ?? i.Names?.GetValueOrDefault(locale.Split('-')[0]) ?? names.ShownItem(i.Id, i.Name),
+        };
+        return raw with
+        {
+            Categories = raw.Categories.Select(c => c with { Items = c.Items.Select(Item).ToList() }).ToList(),
+            Uncategorized = raw.Uncategorized.Select(Item).ToList(),
+        };
+    }
+}
+
+/// <summary>A location's hall document (<c>users/{owner}/locations/{id}/hall.json</c>): areas and tables.</summary>
+internal sealed record HallDoc(IReadOnlyList<HallDoc.Area> Areas, IReadOnlyList<HallDoc.Table> Tables)
+{
+    public sealed record Area(string Id, string Name);
+
+    public sealed record Table(string Id, string Name, string? Area);
+}
+
+/// <summary>The hall's documents of the owner's locations: tables, waiters, menus, reservations.</summary>
+public sealed class HallRepository(IS3Storing storage, SessionManager sessions, SyncSignals signals)
+{
+    private readonly Dictionary<string, CdnMenu> _menus = [];
+
+    public Task<IReadOnlyList<TableCode>> FetchCodesAsync(CancellationToken token) => CodesAsync(storage, sessions, token);
+
+    public async Task<TableWaitersFile> FetchWaitersAsync(CancellationToken token) =>
+        (await LocalPoint.ReadAsync(storage, sessions.Brand.DataBucket, $"users/{await OwnerAsync(token)}/hall/table-waiters.json", token)
+            .ConfigureAwait(false)).Deserialize<TableWaitersFile>(GarvoraJson.Options) ?? new TableWaitersFile();
+
+    /// <summary>The location's menu (of its order folder), names in the language; kept for <see cref="PeekMenu"/>.</summary>
+    public async Task<CdnMenu> FetchMenuAsync(string orderFolder, string locale, CancellationToken token)
+    {
+        var menu = await MenuAsync(storage, sessions.Brand.DataBucket, orderFolder, token).ConfigureAwait(false)
+            ?? throw new FileNotFoundException("no menu for " + orderFolder);
+        menu = CdnMenuLang.Overlay(menu, Core.Orders.MenuNames.Empty, locale);
+        lock (_menus) _menus[orderFolder + "|" + locale] = menu;
+        return menu;
+    }
+
+    /// <summary>The menu last fetched for the folder and language; null before the first fetch.</summary>
+    public CdnMenu? PeekMenu(string orderFolder, string locale)
+    {
+        lock (_menus) return _menus.GetValueOrDefault(orderFolder + "|" + locale);
+    }
+
+    public async Task<IReadOnlyList<Reservation>> FetchReservationsAsync(string id, CancellationToken token) =>
+        (await LocalPoint.ReadAsync(storage, sessions.Brand.DataBucket, await ReservationsKeyAsync(id, token), token).ConfigureAwait(false))
+            .Deserialize<List<Reservation>>(GarvoraJson.Options) ?? [];
+
+    /// <summary>
+    /// Sets the body's status, arrival and table on the location's reservation. The body's
+    /// operation id is the result's; an unknown reservation is refused.
+    /// </summary>
+    public async Task<SignalResult> UpdateReservationAsync(string domainFolder, string reservationId, JsonObject body,
+        string locationId, CancellationToken ct)
+    {
+        var key = await ReservationsKeyAsync(locationId, ct);
+        var list = (await LocalPoint.ReadAsync(storage, sessions.Brand.DataBucket, key, ct).ConfigureAwait(false))
+            .Deserialize<List<Reservation>>(GarvoraJson.Options) ?? [];
+        var i = list.FindIndex(r => r.Id == reservationId);
+        if (i < 0) return new SignalResult(false, "failed", null, "not_found");
+        list[i] = list[i] with
+        {
+            Status = (string?)body["status"] ?? list[i].Status,
+            TableId = (string?)body["tableId"] ?? list[i].TableId,
+            TableLabel = (string?)body["tableLabel"] ?? list[i].TableLabel,
+            UpdatedAt = DateTimeOffset.UtcNow.ToString("O"),
+        };
+        await storage.UploadTextAsync(sessions.Brand.DataBucket, key, GarvoraJson.Serialize(list), ct).ConfigureAwait(false);
+        return new SignalResult(true, "applied", (string?)body["operationId"], null);
+    }
+
+    internal static async Task<IReadOnlyList<TableCode>> CodesAsync(IS3Storing storage, SessionManager sessions, CancellationToken ct)
+    {
+        var owner = await sessions.CurrentOwnerIdAsync(ct).ConfigureAwait(false);
+        var bucket = sessions.Brand.DataBucket;
+        var locations = (await LocalPoint.ReadAsync(storage, bucket, $"users/{owner}/locations.json", ct).ConfigureAwait(false))
+            .Deserialize<List<LocationInfo>>(GarvoraJson.Options) ?? [];
+        var codes = new List<TableCode>();
+        foreach (var l in locations)
+            if ((await LocalPoint.ReadAsync(storage, bucket, $"users/{owner}/locations/{l.Id}/hall.json", ct).ConfigureAwait(false))
+                    .Deserialize<HallDoc>(GarvoraJson.Options) is { } hall)
+                codes.AddRange(hall.Tables.Select(t => new TableCode(t.Id, t.Name, l.Id)));
+        return codes;
+    }
+
+    /// <summary>The menu beside an order folder: users/{owner}/locations/{id}/menu.json.</summary>
+    internal static async Task<CdnMenu?> MenuAsync(IS3Storing storage, string bucket, string orderFolder, CancellationToken ct) =>
+        (await LocalPoint.ReadAsync(storage, bucket, orderFolder[..orderFolder.LastIndexOf('/')] + "/menu.json", ct).ConfigureAwait(false))
+            .Deserialize<CdnMenu>(GarvoraJson.Options);
+
+    private async Task<string> ReservationsKeyAsync(string locationId, CancellationToken ct) =>
+        $"users/{await OwnerAsync(ct)}/locations/{locationId}/reservations.json";
+
+    private async Task<string?> OwnerAsync(CancellationToken ct) => await sessions.CurrentOwnerIdAsync(ct).ConfigureAwait(false);
 }
