@@ -12,7 +12,7 @@ public sealed record MailToast(string? Title, string? Body, string CollapseKey, 
 
 public static class MailPushModel
 {
-    public const string Type = "mail";
+    private const string Type = "mail";
 
     public static MailPushEvent? Parse(IReadOnlyDictionary<string, string> data) =>
         TargetOf(data) is { } t ? new(t.Box, t.Message, Value(data, "from"), Value(data, "subject")) : null;

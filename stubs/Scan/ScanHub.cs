@@ -8,7 +8,7 @@ namespace Garvora.Scan;
 public sealed class ScanHub
 {
     /// <summary>Raised with each scanned code.</summary>
-    public event Action<string>? Scanned;
+    internal event Action<string>? Scanned;
 
     /// <summary>Listens for keyboard-wedge scans typed into the element (a window).</summary>
     public WpfHidScanReceiver AttachHid(UIElement target) => new(target, code => Scanned?.Invoke(code));

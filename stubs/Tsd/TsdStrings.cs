@@ -58,8 +58,8 @@ public sealed class ModeCard : Button
 /// <summary>The mode picker's page: the brand and a subtitle above its content.</summary>
 public sealed class ModePickerScaffold : ContentControl
 {
-    public static readonly DependencyProperty BrandProperty = DependencyProperty.Register(nameof(Brand), typeof(string), typeof(ModePickerScaffold));
-    public static readonly DependencyProperty SubtitleProperty = DependencyProperty.Register(nameof(Subtitle), typeof(string), typeof(ModePickerScaffold));
+    private static readonly DependencyProperty BrandProperty = DependencyProperty.Register(nameof(Brand), typeof(string), typeof(ModePickerScaffold));
+    private static readonly DependencyProperty SubtitleProperty = DependencyProperty.Register(nameof(Subtitle), typeof(string), typeof(ModePickerScaffold));
 
     public ModePickerScaffold()
     {

@@ -6,7 +6,7 @@ namespace Garvora.Tsd.Tasks;
 
 public static class TsdTaskPush
 {
-    public const string Type = "tsd:task";
+    private const string Type = "tsd:task";
 
     private static string? _offered;
 

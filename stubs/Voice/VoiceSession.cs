@@ -37,11 +37,11 @@ public sealed class VoiceSession
         State = new(speakerEnabled, false, false);
     }
 
-    public VoiceState State { get; private set; }
+    internal VoiceState State { get; private set; }
 
     public event Action<VoiceState>? StateChanged;
 
-    public void SetSpeakerEnabled(bool on) => Set(State with { SpeakerEnabled = on });
+    internal void SetSpeakerEnabled(bool on) => Set(State with { SpeakerEnabled = on });
 
     public void SetAnnouncementVolume(float volume) => _volume = Math.Clamp(volume, 0f, 1f);
 
@@ -59,13 +59,13 @@ public sealed class VoiceSession
         return Task.CompletedTask;
     }
 
-    public void StartListening()
+    internal void StartListening()
     {
         if (!State.Listening) Set(State with { Listening = true, HeardNothing = false });
     }
 
     /// <summary>Ends a push-to-talk turn: with no recognizer, nothing was heard.</summary>
-    public void StopListening()
+    internal void StopListening()
     {
         if (!State.Listening) return;
         _log.Info("voice", $"push-to-talk on {_context.CurrentPage()} ({_context.Locale()}): nothing heard (no recognizer here)");
