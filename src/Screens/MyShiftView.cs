@@ -129,7 +129,7 @@ public sealed class MyShiftView : UserControl
             body.Children.Add(Ux.Split(
                 Ux.Text(WorkStrings.MyShiftLoadFailed, "Garvora.Text.Body",
                     Ux.Rgb(0xDC2626), muted: true),
-                Ux.Button(WorkStrings.MyShiftActionRetry,
+                Ux.Button(WorkStrings.MyShiftActionRetry, null,
                     onClick: () => _ = C.RefreshAsync())));
         }
 
@@ -265,11 +265,11 @@ public sealed class MyShiftView : UserControl
     /// </summary>
     private Button? FixButton(ClockFix fix, ClockAction? last) => fix switch
     {
-        ClockFix.Retry or ClockFix.Location when last is { } a => Ux.Button(WorkStrings.MyShiftActionRetry,
+        ClockFix.Retry or ClockFix.Location when last is { } a => Ux.Button(WorkStrings.MyShiftActionRetry, null,
             onClick: () => _ = C.RequestClockAsync(a)),
-        ClockFix.Scan => Ux.Button(WorkStrings.MyShiftActionScanQr,
+        ClockFix.Scan => Ux.Button(WorkStrings.MyShiftActionScanQr, null,
             onClick: () => { C.ClearMessage(); _ = ScanTerminalAsync(); }),
-        ClockFix.Refresh => Ux.Button(WorkStrings.MyShiftRefresh,
+        ClockFix.Refresh => Ux.Button(WorkStrings.MyShiftRefresh, null,
             onClick: () => _ = C.RefreshAsync()),
         ClockFix.ClockOutAnyway => Ux.Button(WorkStrings.MyShiftActionClockOutAnyway,
             "my-shift-out-anyway", onClick: () => _ = C.ConfirmClockOutAsync()),

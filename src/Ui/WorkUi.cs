@@ -35,13 +35,23 @@ public static class Ux
     /// <summary>
     /// Body-ish text styled like the shared control standard. <paramref name="color"/>,
     /// when given, overrides the theme foreground (status colors on signage).
+    /// <paramref name="foreground"/> is the same override; <paramref name="muted"/> takes the
+    /// theme's muted foreground when there is none; <paramref name="allowWrap"/> false keeps one
+    /// line like <paramref name="wrap"/> false; <paramref name="noScale"/> keeps the style's base
+    /// size under the larger UI size.
     /// </summary>
     public static TextBlock Text(
         string text,
         string style = "Garvora.Text.Body",
         Brush? color = null,
         bool bold = false,
-        bool wrap = true)
+        bool wrap = true,
+        bool allowWrap = true,
+        bool muted = false,
+        bool weightMedium = false,
+        bool noScale = false,
+        bool big = false,
+        Brush? foreground = null)
     {
         var block = new TextBlock
         {
@@ -53,8 +63,14 @@ public static class Ux
         // A resource reference rather than a fixed lookup, so the style follows theme changes at
         // runtime.
         block.SetResourceReference(FrameworkElement.StyleProperty, style);
+        if (!allowWrap) block.TextWrapping = TextWrapping.NoWrap;
+        if (muted) block.SetResourceReference(TextBlock.ForegroundProperty, "Garvora.Brand.Muted.Brush");
+        color ??= foreground;
         if (color is not null) block.Foreground = color;
         if (bold) block.FontWeight = FontWeights.SemiBold;
+        else if (weightMedium) block.FontWeight = FontWeights.Medium;
+        if (noScale) block.SetResourceReference(TextBlock.FontSizeProperty, style + ".BaseSize");
+        if (big) block.FontSize = 18;
         return block;
     }
 
@@ -66,10 +82,17 @@ public static class Ux
     /// <summary>
     /// A text button at the touch-target minimum, styled by one of the
     /// button kinds. <paramref name="onClick"/> runs on the dispatcher.
+    /// <paramref name="big"/> is the floating-action size, <paramref name="compact"/> (and
+    /// <paramref name="compactByDefault"/>) a low inline size; <paramref name="full"/> stretches it
+    /// across its column, <paramref name="allowWrap"/> lets a long label wrap, and
+    /// <paramref name="passThrough"/> keeps a tap from taking keyboard focus from the work under it
+    /// (banner and bar buttons).
     /// </summary>
     public static Button Button(
         string label, string? testId, Action onClick,
-        ButtonKind kind = ButtonKind.Normal, bool enabled = true)
+        ButtonKind kind = ButtonKind.Normal, bool enabled = true,
+        bool big = false, bool compact = false, bool compactByDefault = false,
+        bool passThrough = false, bool allowWrap = false, bool full = false)
     {
         var button = new Button
         {
@@ -78,6 +101,11 @@ public static class Ux
             Padding = new Thickness(14, 6, 14, 6),
             IsEnabled = enabled,
         };
+        if (allowWrap) button.Content = new TextBlock { Text = label, TextWrapping = TextWrapping.Wrap };
+        if (big) { button.MinHeight = 56; button.Padding = new Thickness(20, 10, 20, 10); button.FontSize = 18; }
+        else if (compact || compactByDefault) { button.MinHeight = 36; button.Padding = new Thickness(10, 2, 10, 2); }
+        if (full) button.HorizontalAlignment = HorizontalAlignment.Stretch;
+        button.Focusable = !passThrough;
         // Normal kind keeps the default button style; only Primary and Danger get a named style.
         switch (kind)
         {
@@ -164,11 +192,14 @@ public static class Ux
     /// <summary>
     /// A tappable themed surface: white <c>Garvora.Brand.Surface.Brush</c> card
     /// with a hairline <c>Garvora.Brand.Border.Brush</c> outline, never a WPF
-    /// blue button frame.
+    /// blue button frame. <paramref name="thickness"/>, when given, is the outline width instead
+    /// of <paramref name="borderWidth"/>; a positive <paramref name="flex"/> makes the card fill
+    /// the width of its row.
     /// </summary>
     public static Button CardButton(
         UIElement content, string? testId, string name, Action onClick,
-        Brush? border = null, Brush? background = null, double borderWidth = 1)
+        Brush? border = null, Brush? background = null, double borderWidth = 1,
+        double? thickness = null, double flex = 0)
     {
         var card = new Border
         {
@@ -182,6 +213,7 @@ public static class Ux
         card.SetResourceReference(Border.BorderBrushProperty, "Garvora.Brand.Border.Brush");
         if (border is not null) card.BorderBrush = border;
         if (background is not null) card.Background = background;
+        if (thickness is { } width) card.BorderThickness = new Thickness(width);
         var button = new Button
         {
             Content = card,
@@ -194,6 +226,7 @@ public static class Ux
             // Bare chrome: the finger button has no focus rect or hover box.
             Template = PlainTemplate(),
         };
+        if (flex > 0) button.HorizontalAlignment = HorizontalAlignment.Stretch;
         if (testId is not null) AutomationProperties.SetAutomationId(button, testId);
         AutomationProperties.SetName(button, name);
         button.Click += (_, _) => onClick();

@@ -28,10 +28,8 @@ public static class GarvoraLanguage
         Changed?.Invoke(null, EventArgs.Empty);
     }
 
-    public static Language? Of(string? code) =>
+    public static Garvora.UI.Models.UiLanguage? Of(string? code) =>
         Garvora.UI.Preferences.GarvoraLanguages.All.FirstOrDefault(l => string.Equals(l.Code, code, StringComparison.OrdinalIgnoreCase));
-
-    public sealed record Language(string Code, string Name);
 }
 
 /// <summary>The tables registered by the assemblies that carry texts.</summary>
