@@ -38,6 +38,14 @@ public sealed class GarvoraIcon : TextBlock
     }
 
     public string Glyph { get => Text; set => Text = value; }
+
+    /// <summary>The glyph of a named concept the controls draw (navigation entries, empty states).</summary>
+    internal static string Named(string name) => name switch
+    {
+        "tables" => "\uE80A",
+        "orders" => "\uE8FD",
+        _ => "\uE91F",
+    };
 }
 
 /// <summary>
@@ -162,7 +170,7 @@ public sealed class NavigationShell : Border
         {
             var selected = item == SelectedItem;
             var label = new StackPanel();
-            label.Children.Add(new GarvoraIcon { Glyph = IconGlyph(item.Icon), FontSize = 20, HorizontalAlignment = HorizontalAlignment.Center });
+            label.Children.Add(new GarvoraIcon { Glyph = GarvoraIcon.Named(item.Icon), FontSize = 20, HorizontalAlignment = HorizontalAlignment.Center });
             label.Children.Add(new TextBlock { Text = item.Label, HorizontalAlignment = HorizontalAlignment.Center, FontWeight = selected ? FontWeights.SemiBold : FontWeights.Normal });
             var button = new Button { Content = label, MinHeight = 56, Width = 160, Background = Brushes.Transparent, BorderThickness = new Thickness(0) }.TestId(item.TestId);
             if (selected) button.SetResourceReference(Control.ForegroundProperty, "Garvora.Brand.Brand.Brush");
@@ -172,14 +180,6 @@ public sealed class NavigationShell : Border
             _bar.Children.Add(button);
         }
     }
-
-    // Icon names the bar knows; any other name shows a neutral dot.
-    private static string IconGlyph(string icon) => icon switch
-    {
-        "tables" => "\uE80A",
-        "orders" => "\uE8FD",
-        _ => "\uE91F",
-    };
 }
 
 /// <summary>
@@ -310,7 +310,7 @@ public static class GarvoraToasts
             VerticalAlignment = VerticalAlignment.Bottom,
             IsHitTestVisible = false,
             Child = new TextBlock { Text = text, Foreground = Brushes.White, TextWrapping = TextWrapping.Wrap, FontSize = 14 },
-        }.TestId("toast");
+        };
         AutomationProperties.SetName(toast, text);
         AutomationProperties.SetLiveSetting(toast, AutomationLiveSetting.Polite);
         if (Overlay.Show(anchor, toast) is not { } overlay) return;
@@ -386,7 +386,6 @@ public sealed class LoadingBox : StackPanel
         _text.SetResourceReference(StyleProperty, "Garvora.Text.Muted");
         Children.Add(new Spinner { MaxWidth = 40, MaxHeight = 40 });
         Children.Add(_text);
-        AutomationProperties.SetAutomationId(this, "loading");
     }
 
     public string Text
@@ -400,10 +399,11 @@ public sealed class LoadingBox : StackPanel
     }
 }
 
-/// <summary>Nothing to show yet: a muted title, centered; the concept names it for automation ("empty-orders").</summary>
+/// <summary>Nothing to show yet: the concept's icon over a muted title, centered.</summary>
 public sealed class EmptyState : StackPanel
 {
     private readonly TextBlock _title = new() { TextWrapping = TextWrapping.Wrap, TextAlignment = TextAlignment.Center };
+    private readonly GarvoraIcon _icon = new() { Glyph = GarvoraIcon.Named(""), FontSize = 40, HorizontalAlignment = HorizontalAlignment.Center, Margin = new Thickness(0, 0, 0, 8) };
     private string _concept = "";
 
     public EmptyState()
@@ -412,16 +412,15 @@ public sealed class EmptyState : StackPanel
         VerticalAlignment = VerticalAlignment.Center;
         Margin = new Thickness(24);
         _title.SetResourceReference(StyleProperty, "Garvora.Text.Muted");
-        var icon = new GarvoraIcon { Glyph = "\uE7BA", FontSize = 40, HorizontalAlignment = HorizontalAlignment.Center, Margin = new Thickness(0, 0, 0, 8) };
-        icon.SetResourceReference(TextBlock.ForegroundProperty, "Garvora.Brand.Muted.Brush");
-        Children.Add(icon);
+        _icon.SetResourceReference(TextBlock.ForegroundProperty, "Garvora.Brand.Muted.Brush");
+        Children.Add(_icon);
         Children.Add(_title);
     }
 
     public string Concept
     {
         get => _concept;
-        set { _concept = value; AutomationProperties.SetAutomationId(this, "empty-" + value); }
+        set { _concept = value; _icon.Glyph = GarvoraIcon.Named(value); }
     }
 
     public string Title { get => _title.Text; set { _title.Text = value; AutomationProperties.SetName(this, value); } }
