@@ -93,6 +93,7 @@ public sealed class WorkLan : IAsyncDisposable
         ShiftChat = new WorkShiftChatController(
             Path.Combine(layout.Root, "waiter-chat-outbox.json"),
             auth.Sessions,
+            auth.Http,
             log: log);
 
         _bindRetry = new WorkLanBindRetry(
