@@ -149,9 +149,16 @@ public static class OrderOverlay
         return c > n && n >= 0 ? canon! : captured;
     }
 
+    /// <summary>The status a command sets: "status" at the top, in its "args" or in the args' field "patch".</summary>
     private static string? StatusOf(string payload)
     {
-        try { return JsonNode.Parse(payload) is JsonObject o && o["status"] is JsonValue v && v.GetValueKind() == JsonValueKind.String ? v.GetValue<string>() : null; }
+        try
+        {
+            var o = JsonNode.Parse(payload) as JsonObject;
+            return new[] { o, o?["args"] as JsonObject, o?["args"]?["patch"] as JsonObject }
+                .Select(n => n?["status"]).OfType<JsonValue>()
+                .FirstOrDefault(v => v.GetValueKind() == JsonValueKind.String)?.GetValue<string>();
+        }
         catch (JsonException) { return null; }
     }
 }
