@@ -482,8 +482,7 @@ public sealed class WorkLan : IAsyncDisposable
         {
             var request = WorkReservationCommands.BuildStatusSetRequest(domainFolder, locationId,
                                                                         reservationId, status,
-                                                                        arrivedAt, tableId, tableLabel,
-                                                                        infoText: null);
+                                                                        arrivedAt, tableId, tableLabel);
             CommandRecord rec;
             try { rec = await journal.SubmitAsync(request).ConfigureAwait(false); }
             catch (Exception ex) when (ex is not OperationCanceledException)
@@ -574,7 +573,7 @@ public sealed class WorkLan : IAsyncDisposable
             return WorkLanModels.ApplyStoplist(
                 menu,
                 tracked,
-                menuSnapshotAtMs: menuAtMs,
+                menuAtMs: menuAtMs,
                 nowMs: DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
                 cloudOnline: Status.CloudOnline);
         }
@@ -704,7 +703,7 @@ public sealed class WorkLan : IAsyncDisposable
             catch (Exception ex) when (ex is not OperationCanceledException) { _log.Warn("lan", "очистка при выходе", ex); }
         }
 
-        WorkLanPersonGuard.WipeSharedFiles(_dataRoot, _replicaDir, wipeReplica: true, _secrets);
+        WorkLanPersonGuard.WipeSharedFiles(_dataRoot, _replicaDir, clearMarker: true, _secrets);
 
         // In-memory state is reset last and, unlike Bind, also drops the journal pendings.
         lock (_lock)
