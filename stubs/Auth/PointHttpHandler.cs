@@ -36,11 +36,18 @@ public sealed record PointReply(int Status, JsonNode? Body)
 public sealed class PointHttpHandler(AuthServices auth) : HttpMessageHandler
 {
     private static readonly IReadOnlyList<(PointRouteAttribute Route, MethodInfo Method)> Routes =
-        typeof(PointHttpHandler).Assembly.GetTypes()
+        LoadableTypes()
             .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
             .Select(m => (Route: m.GetCustomAttribute<PointRouteAttribute>()!, Method: m))
             .Where(x => x.Route is not null)
             .ToList();
+
+    /// <summary>The assembly's types that load here (its WPF controls don't where WPF is missing).</summary>
+    private static IEnumerable<Type> LoadableTypes()
+    {
+        try { return typeof(PointHttpHandler).Assembly.GetTypes(); }
+        catch (ReflectionTypeLoadException e) { return e.Types.OfType<Type>(); }
+    }
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
     {
