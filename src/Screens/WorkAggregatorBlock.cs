@@ -22,6 +22,36 @@ public static class WorkAggregatorBlock
     public static AggregatorChannel? ChannelOf(Session.WorkSession session, OrderSummary live) =>
         session.Incoming is null ? null : AggregatorActions.ChannelOf(live.Source);
 
+    /// <summary>
+    /// The platform's block on the order: its name, who won a lost accept or why the last action
+    /// failed, and — while the order waits to be taken — Accept (prep time sheet) and Decline
+    /// (reason sheet), driven through the session's aggregator controller.
+    /// </summary>
+    public static UIElement Build(FrameworkElement anchor, Session.WorkSession session, OrderSummary live, OrderFile? order, string status)
+    {
+        AggregatorChannel channel = ChannelOf(session, live)!;
+        Session.WorkAggregators aggregators = session.Incoming!.Aggregators;
+        AggregatorText t = AggregatorText.For(Garvora.UI.Localization.GarvoraLanguage.Current);
+        Garvora.Business.Data.AggregatorActionState? state = aggregators.Controller.StateOf(live.OrderId);
+        StackPanel panel = Ux.Column(6, Ux.Text(channel.Name, "Garvora.Text.Title", ChannelBlue, true, false));
+        if (aggregators.LostTo(live.OrderId, out var by))
+            panel.Children.Add(Ux.Text(Incoming.IncomingOrders.AcceptedByText(by, session.Incoming.Strings), "Garvora.Text.Body", AggRed, true, true));
+        else if (state is { Phase: "error" })
+            panel.Children.Add(Ux.Text(state.Error ?? "", "Garvora.Text.Caption", AggRed, false, true));
+        if (status == "new" && order?.AcceptedBy is null)
+        {
+            bool busy = state is { Phase: "pending" };
+            panel.Children.Add(Ux.Row(
+                Ux.Button(AggregatorText.Fill(t.AcceptTitle, ("channel", channel.Name)), "order-agg-accept",
+                    () => _ = AcceptSheetAsync(anchor, t, channel.Name, AggregatorActions.PrepPresets[2],
+                        m => _ = aggregators.Controller.AcceptAsync(live.OrderId, channel, m)), ButtonKind.Primary, !busy),
+                Ux.Button(t.RejectConfirm, "order-agg-reject",
+                    () => _ = RejectSheetAsync(anchor, t, channel.Name,
+                        r => _ = aggregators.Controller.RejectAsync(live.OrderId, channel, r)), ButtonKind.Danger, !busy)));
+        }
+        return Ux.Group("order-aggregator", new Border { Padding = new Thickness(10), Margin = new Thickness(0, 8, 0, 0), Child = panel }, channel.Name);
+    }
+
     private static FrameworkElement Stretch(FrameworkElement e)
     {
         e.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;

@@ -62,7 +62,7 @@ public sealed class WorkIncoming : IDisposable
         _log = log;
         _myName = myName;
         Accepting = new AcceptingOrdersController(new OrderAcceptorsHttp(SendAsync), () => deviceId,
-            onFault: (what, e) => _log.Warn("incoming", what, e));
+            warn: (what, e) => _log.Warn("incoming", what, e));
         Accepting.Changed += OnAcceptingChanged;
         // An acceptor identity exists only once Me has a non-empty Sub. A blank name is sent as
         // null.
