@@ -101,7 +101,11 @@ public sealed class FileSecretStore(string root) : ISecretStore
         File.WriteAllText(Path.Combine(root, Safe(name)), value);
     }
 
-    public void Delete(string name) => File.Delete(Path.Combine(root, Safe(name)));
+    public void Delete(string name)
+    {
+        var path = Path.Combine(root, Safe(name));
+        if (File.Exists(path)) File.Delete(path);
+    }
 
     private static string Safe(string name) => string.Concat(name.Select(c => char.IsLetterOrDigit(c) || c is '-' or '.' ? c : '_'));
 }

@@ -1,0 +1,63 @@
+using System.Text.Json.Nodes;
+using Garvora.Core.Models;
+using Garvora.Core.Net;
+using Garvora.Core.Session;
+using Garvora.Core.Support;
+using Garvora.Orders.Hall;
+using Garvora.Sync;
+using WeldeFen.Lan;
+using WeldeFen.Session;
+using WeldeFen.Tests.Session;
+using Xunit;
+using static Garvora.Sync.LanWaiterFrames;
+
+namespace WeldeFen.Tests.Lan;
+
+/// <summary>WorkLan over the point network's runtime: frames that reach it change what the screens read.</summary>
+public class WorkLanTests
+{
+    [Fact]
+    public async Task Frames_from_the_point_network_reach_the_tables_the_menu_the_ticket_and_the_chat()
+    {
+        await using var p = await OrdersPoint.SignedInAsync("giorgi@fen.local");
+        var auth = p.Auth;
+        var grants = new OfflineGrantClient(new SecretOfflineGrantStore(auth.Secrets, "offline-grant"),
+            () => ValueTask.FromResult(auth.Sessions.Brand.ApiBase), () => auth.Sessions.CurrentIdTokenAsync(), () => "device-1", () => Task.CompletedTask);
+        await using var lan = new WorkLan(auth, p.Layout, p.Sync, grants, p.Monitor,
+            new HallRepository(auth.Storage, auth.Sessions, p.Sync.Signals), NullCoreLog.Instance);
+        var raised = new List<string>();
+        lan.HallChanged += () => raised.Add("hall");
+        lan.StoplistChanged += () => raised.Add("stoplist");
+        lan.OrderDeltaReceived += id => raised.Add("delta " + id);
+
+        lan.Bind("loc-main");
+        for (var i = 0; i < 200 && lan.Status.Role != LanRole.Leader; i++) await Task.Delay(10);
+        Assert.Equal(("solo_device", "loc-main"), (lan.Status.Reason, lan.BoundLocation));
+        Assert.True(File.Exists(Path.Combine(p.Layout.Root, WorkLanPersonGuard.PiiKeysMarkerFileName)));
+        var rt = lan.Runtime!;
+
+        rt.Deliver(new HallPatch("loc-main", 0, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), "node-b", 1,
+            new JsonObject { ["t1"] = new JsonObject { ["sub"] = "staff-ana", ["name"] = "Ana" } },
+            new JsonObject { ["breaks"] = new JsonObject { ["staff-ana"] = new JsonObject { ["name"] = "Ana", ["coverSub"] = "staff-giorgi", ["coverName"] = "Giorgi" } } }));
+        Assert.Equal("staff-ana", lan.HallOverlay!.Assignments["t1"].Sub);
+        Assert.Equal("Giorgi", lan.HallBreaks["staff-ana"].CoverName);
+
+        var menu = new CdnMenu { Uncategorized = [new CdnMenuItem { Id = "wine" }, new CdnMenuItem { Id = "tea" }] };
+        rt.Deliver(new StoplistPatch("loc-other", 5, [new StoplistItem("tea", true, null)]));
+        rt.Deliver(new StoplistPatch("loc-main", 5, [new StoplistItem("wine", true, null)]));
+        Assert.Equal([true, false], lan.ApplyStoplist(menu).Uncategorized.Select(m => m.Stoplist));
+
+        rt.Deliver(new TicketDelta("loc-main", "o1", "changeItemStatus", new JsonObject { ["lineId"] = "l1", ["workflowStatus"] = "served" },
+            "node-b", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), "node-b", 1));
+        var order = new OrderFile { OrderId = "o1", Status = "accepted", Items = [new OrderItem { LineId = "l1", WorkflowStatus = "ready" }] };
+        Assert.Equal("served", lan.DecorateOrderDetail(order)!.Items[0].WorkflowStatus);
+
+        rt.Deliver(new ChatMsg("loc-main", "loc:loc-main", "c1", "table 4 waits", "staff-ana", "Ana", "waiter", "2025-10-09T10:00:00.000Z", "node-b", 2));
+        Assert.Equal(1, lan.ShiftChat.State.TotalUnread);
+        Assert.Equal(["hall", "stoplist", "delta o1"], raised);
+
+        await lan.StopAndWipeAsync();
+        Assert.Null(lan.BoundLocation);
+        Assert.Equal(0, lan.ShiftChat.State.TotalUnread);
+    }
+}
