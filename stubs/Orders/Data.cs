@@ -99,7 +99,7 @@ public static class OrderStore
             && f.AcceptedBy is null;
         bool closed = Closed.Contains(f.Status);
         IReadOnlyList<OrderItem> Lines(Func<OrderItem, OrderItem> change) => f.Items.Select(change).ToList();
-        var by = a["by"].Deserialize<AcceptedBy>(GarvoraJson.Options);
+        var by = op is "accept" or "reject" ? a["by"].Deserialize<AcceptedBy>(GarvoraJson.Options) : null;
         OrderFile? next = op switch
         {
             "fields" => Merge(f, a["patch"] as JsonObject ?? []),
@@ -290,6 +290,11 @@ public sealed class OrderCommandTransport(IS3Storing store, Func<string> ordersB
         catch (Exception e) when (e is IOException or UnauthorizedAccessException)
         {
             return new SendResult.NotDelivered(e.Message);
+        }
+        catch (Exception e) when (e is JsonException or InvalidOperationException or FormatException)
+        {
+            // Arguments the order can't take: the command is refused rather than tried again.
+            return new SendResult.Answered(new ServerOutcome.Rejected("bad_command: " + e.Message));
         }
     }
 
