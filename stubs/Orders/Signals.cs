@@ -64,6 +64,11 @@ public sealed class OrdersLiveList(SessionOrdersListAuth sessionOrdersListAuth, 
         string text;
         try { text = await readAggregateDirectAsync(ct).ConfigureAwait(false); }
         catch (FileNotFoundException) { text = GarvoraJson.Serialize(new OrdersAggregate()); }
+        catch (Exception e) when (e is not OperationCanceledException)
+        {
+            log.Warn("orders", "the orders list could not be read", e);
+            throw;
+        }
         swrOrdersStore.Put(text);
         return text;
     }
