@@ -1,5 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using Garvora.Orders.Shift;
 using WeldeFen.Incoming;
 
 namespace WeldeFen;
@@ -8,7 +9,7 @@ namespace WeldeFen;
 /// This device's preferences, kept in <c>work-prefs.json</c> under the data root. Every set is
 /// written at once; a missing or unreadable file gives the defaults.
 /// </summary>
-public sealed class WorkPrefs
+public sealed class WorkPrefs : IShiftPrefs
 {
     private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web)
     {
@@ -38,6 +39,13 @@ public sealed class WorkPrefs
     /// <summary>How an incoming online order sounds.</summary>
     public IncomingSoundMode IncomingSound { get => _state.IncomingSound; set => Save(_state with { IncomingSound = value }); }
 
+    /// <summary>The day the clock-in reminder was dismissed; it stays away until tomorrow.</summary>
+    public DateOnly? ShiftReminderDismissedOn
+    {
+        get => _state.ShiftReminderDismissedOn;
+        set => Save(_state with { ShiftReminderDismissedOn = value });
+    }
+
     private void Save(State next)
     {
         using (_lock.EnterScope())
@@ -64,5 +72,6 @@ public sealed class WorkPrefs
         WorkMode? Mode = null,
         bool TablesMineOnly = false,
         bool NotifyAll = false,
-        IncomingSoundMode IncomingSound = IncomingSoundMode.Once);
+        IncomingSoundMode IncomingSound = IncomingSoundMode.Once,
+        DateOnly? ShiftReminderDismissedOn = null);
 }

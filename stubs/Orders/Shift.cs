@@ -81,12 +81,17 @@ public sealed class ShiftApi(StaffApi staffApi)
         }, ct);
 }
 
+/// <summary>The device's own choices the shift keeps: the day the clock-in reminder was dismissed.</summary>
+public interface IShiftPrefs
+{
+    DateOnly? ShiftReminderDismissedOn { get; set; }
+}
+
 public sealed class ShiftController(ShiftApi shiftApi, Func<StaffIdentity?> me, Func<OrdersUi> orders,
-    Func<string, CancellationToken, Task<string>> timezoneOf, object? prefs)
+    Func<string, CancellationToken, Task<string>> timezoneOf, IShiftPrefs prefs)
 {
     private readonly Lock _lock = new();
     private MyShiftUi _ui = new();
-    private DateOnly? _reminderDismissedOn;
 
     public MyShiftUi Ui { get { using (_lock.EnterScope()) return _ui; } }
 
@@ -95,7 +100,7 @@ public sealed class ShiftController(ShiftApi shiftApi, Func<StaffIdentity?> me, 
     /// <summary>No reminder again today.</summary>
     public Action DismissReminderToday => () =>
     {
-        _reminderDismissedOn = DateOnly.FromDateTime(DateTime.Now);
+        prefs.ShiftReminderDismissedOn = DateOnly.FromDateTime(DateTime.Now);
         Set(u => u);
     };
 
@@ -209,7 +214,7 @@ public sealed class ShiftController(ShiftApi shiftApi, Func<StaffIdentity?> me, 
                 revenue, closed.Sum(o => o.TipAmount ?? 0), closed.Count, closed.Count > 0 ? Math.Round(revenue / closed.Count, 2) : 0,
                 DateTimeOffset.UtcNow - from > TimeSpan.FromDays(1)),
             Reminder = u.Loaded && !u.IsOwner && u.Status is ShiftStatus.Off
-                && _reminderDismissedOn != DateOnly.FromDateTime(DateTime.Now),
+                && prefs.ShiftReminderDismissedOn != DateOnly.FromDateTime(DateTime.Now),
         };
     }
 

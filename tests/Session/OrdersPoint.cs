@@ -45,7 +45,8 @@ internal sealed class OrdersPoint : IAsyncDisposable
             new OrdersText(k => k), new OrdersMonitorOptions(false, false, true, true, true), null,
             (refresh, ct) => auth.Sessions.WriterTrustAsync(refresh, ct), () => false, null, null, NullCoreLog.Instance);
         var me = await new StaffRepository(auth.Storage, auth.Sessions).IdentityAsync();
-        p.Shift = new ShiftController(new ShiftApi(staffApi), () => me, () => p.Monitor.Orders, (_, _) => Task.FromResult("Asia/Tbilisi"), null);
+        p.Shift = new ShiftController(new ShiftApi(staffApi), () => me, () => p.Monitor.Orders, (_, _) => Task.FromResult("Asia/Tbilisi"),
+            new WorkPrefs(Path.Combine(p.Layout.Root, "prefs.json")));
         return p;
     }
 
