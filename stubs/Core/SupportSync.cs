@@ -1,4 +1,4 @@
-// Stand-in for Garvora.Core.Support's Sync: the sync helpers under their support name.
+// Stand-in for Garvora.Core.Support's Sync: the sync helpers under their support name. Working replacement.
 namespace Garvora.Core.Support;
 
 public static class Sync
