@@ -223,6 +223,7 @@ public sealed class WorkSession : IAsyncDisposable
             $"users/{owner}/locations/{locationId}/profile.location.json", ct))
             .Timezone;
     }
+    internal ICoreLog Log => _log;
     public WorkMode Mode { get; }
     public WorkPrefs Prefs { get; }
 

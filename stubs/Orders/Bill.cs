@@ -82,10 +82,15 @@ public static class BillBuilder
     private static double R(double v) => Math.Round(v, 2, MidpointRounding.AwayFromZero);
 }
 
+/// <summary>The caveat's texts: the sentence with the reasons filled in, and each reason's text by code.</summary>
+public sealed record GuestCaveatText(Func<string, string> MayDiffer, IReadOnlyDictionary<string, string> Reasons);
+
 public static class GuestBillParity
 {
-    /// <summary>The caveat when the guest's own bill may show another amount; null when it can't.</summary>
-    public static string? Caveat(IReadOnlyList<string> guestDiffList, string caveatText) => guestDiffList.Count > 0 ? caveatText : null;
+    /// <summary>The caveat when the guest's own bill may show another amount, naming why; null when it can't.</summary>
+    public static string? Caveat(IReadOnlyList<string> guestDiffList, GuestCaveatText text) => guestDiffList.Count > 0
+        ? text.MayDiffer(string.Join(", ", guestDiffList.Select(d => text.Reasons.GetValueOrDefault(d, d))))
+        : null;
 }
 
 /// <summary>The pay-by-QR block: what the code carries, the link shown, and whether online payment is on (null: unknown).</summary>

@@ -1,8 +1,11 @@
-// Stand-in for Garvora.Tsd.UI.Common: the precheck print's outcomes and languages, and the QR
-// image (drawn for real from QRCoder's module matrix).
+// Stand-in for Garvora.Tsd.UI.Common: the precheck print's outcomes and languages, the device's
+// own printer (a plain stand-in: a precheck printed there goes to the log), and the QR image
+// (drawn for real from QRCoder's module matrix).
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using Garvora.Core.Support;
+using Garvora.Sync;
 using QRCoder;
 
 namespace Garvora.Tsd.UI.Common;
@@ -34,11 +37,25 @@ public static class ReceiptLang
     /// <summary>A menu is worth showing only when it offers more than one choice.</summary>
     public static bool HasChoice(IReadOnlyList<Choice> choices) => choices.Count > 1;
 
-    /// <summary>The entry's label: the language's name, or the "both" text with the two names.</summary>
+    /// <summary>The entry's label: the language's name, or the "both" text with the names as {a} and {b}.</summary>
     public static string ChoiceLabel(Choice choice, string both, Func<string, string> nameOf) =>
         choice.Langs.Second is { } second
-            ? $"{both}: {nameOf(choice.Langs.Main)} + {nameOf(second)}"
+            ? both.Replace("{a}", nameOf(choice.Langs.Main)).Replace("{b}", nameOf(second))
             : nameOf(choice.Langs.Main);
+}
+
+public static class PrecheckPrinter
+{
+    /// <summary>A new print operation's id: a retry keeps it, so one precheck is not printed twice.</summary>
+    public static string NewOpId(DateTimeOffset? at) =>
+        "precheck-" + Uuid7.Generate((at ?? DateTimeOffset.UtcNow).ToUnixTimeMilliseconds());
+
+    /// <summary>The device's own printer. Plain stand-in: the receipt goes to the log.</summary>
+    public static Task<PrecheckOutcome> PrintLocalAsync(IReadOnlyList<string> lines, ICoreLog log)
+    {
+        log.Info("print", "precheck on the local printer:" + Environment.NewLine + string.Join(Environment.NewLine, lines));
+        return Task.FromResult<PrecheckOutcome>(new PrecheckOutcome.Printed());
+    }
 }
 
 public static class TsdQr
