@@ -1037,6 +1037,18 @@ public static class WorkStrings
         ("name", name));
     public static string PosTakingAlcoholRemoteRefused(object name) => Table.Format("PosTakingAlcoholRemoteRefused",
         ("name", name));
+    public static string PosTakingGuestAllergyOpen => Table.Get("PosTakingGuestAllergyOpen");
+    public static string PosTakingGuestAllergyTitle => Table.Get("PosTakingGuestAllergyTitle");
+    public static string PosTakingGuestAllergyEdit => Table.Get("PosTakingGuestAllergyEdit");
+    public static string PosTakingGuestAllergyContains => Table.Get("PosTakingGuestAllergyContains");
+    public static string PosTakingGuestAllergyHint => Table.Get("PosTakingGuestAllergyHint");
+    public static string PosTakingGuestAllergyAllergens => Table.Get("PosTakingGuestAllergyAllergens");
+    public static string PosTakingGuestAllergyNote => Table.Get("PosTakingGuestAllergyNote");
+    public static string PosTakingGuestAllergyNotePlaceholder => Table.Get("PosTakingGuestAllergyNotePlaceholder");
+    public static string PosTakingGuestAllergyClear => Table.Get("PosTakingGuestAllergyClear");
+    public static string PosTakingGuestAllergySave => Table.Get("PosTakingGuestAllergySave");
+    public static string PosTakingGuestAllergyCancel => Table.Get("PosTakingGuestAllergyCancel");
+    public static string PosTakingGuestAllergyNotSaved => Table.Get("PosTakingGuestAllergyNotSaved");
     public static string BillBillAction => Table.Get("BillBillAction");
     public static string BillTransferAction => Table.Get("BillTransferAction");
     /// <summary>
@@ -1966,6 +1978,18 @@ public static class WorkStrings
         "PosTakingBillMergedRefused",
         "PosTakingMarkingSaleRefused",
         "PosTakingAlcoholRemoteRefused",
+        "PosTakingGuestAllergyOpen",
+        "PosTakingGuestAllergyTitle",
+        "PosTakingGuestAllergyEdit",
+        "PosTakingGuestAllergyContains",
+        "PosTakingGuestAllergyHint",
+        "PosTakingGuestAllergyAllergens",
+        "PosTakingGuestAllergyNote",
+        "PosTakingGuestAllergyNotePlaceholder",
+        "PosTakingGuestAllergyClear",
+        "PosTakingGuestAllergySave",
+        "PosTakingGuestAllergyCancel",
+        "PosTakingGuestAllergyNotSaved",
         "BillBillAction",
         "BillTransferAction",
         "BillPrecheckPrintedAt",
@@ -2806,6 +2830,18 @@ public static class WorkStrings
         public const string PosTakingBillMergedRefused = "PosTakingBillMergedRefused";
         public const string PosTakingMarkingSaleRefused = "PosTakingMarkingSaleRefused";
         public const string PosTakingAlcoholRemoteRefused = "PosTakingAlcoholRemoteRefused";
+        public const string PosTakingGuestAllergyOpen = "PosTakingGuestAllergyOpen";
+        public const string PosTakingGuestAllergyTitle = "PosTakingGuestAllergyTitle";
+        public const string PosTakingGuestAllergyEdit = "PosTakingGuestAllergyEdit";
+        public const string PosTakingGuestAllergyContains = "PosTakingGuestAllergyContains";
+        public const string PosTakingGuestAllergyHint = "PosTakingGuestAllergyHint";
+        public const string PosTakingGuestAllergyAllergens = "PosTakingGuestAllergyAllergens";
+        public const string PosTakingGuestAllergyNote = "PosTakingGuestAllergyNote";
+        public const string PosTakingGuestAllergyNotePlaceholder = "PosTakingGuestAllergyNotePlaceholder";
+        public const string PosTakingGuestAllergyClear = "PosTakingGuestAllergyClear";
+        public const string PosTakingGuestAllergySave = "PosTakingGuestAllergySave";
+        public const string PosTakingGuestAllergyCancel = "PosTakingGuestAllergyCancel";
+        public const string PosTakingGuestAllergyNotSaved = "PosTakingGuestAllergyNotSaved";
         public const string BillBillAction = "BillBillAction";
         public const string BillTransferAction = "BillTransferAction";
         public const string BillPrecheckPrintedAt = "BillPrecheckPrintedAt";
