@@ -11,7 +11,6 @@ using Garvora.UI.Controls;
 using Garvora.UI.Theme;
 using WeldeFen.Lan;
 using WeldeFen.Session;
-using WeldeFen.Tsd;
 using WeldeFen.Strings;
 using WeldeFen.Ui;
 using WeldeFen.Voice;

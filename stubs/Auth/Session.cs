@@ -6,7 +6,7 @@ using Garvora.Core.Json;
 using Garvora.Core.Platform;
 using Garvora.Core.Signal;
 using Garvora.Core.Support;
-using Garvora.Sync;
+using Garvora.Auth.Aws;
 
 namespace Garvora.Auth.Session;
 

@@ -13,6 +13,7 @@ using Garvora.Orders.Confirm;
 using Garvora.Orders.Data;
 using Garvora.Orders.Logic;
 using Garvora.Orders.Signals;
+using Garvora.Auth.Aws;
 using Garvora.Sync;
 
 namespace Garvora.Orders.State;

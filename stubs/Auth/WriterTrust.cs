@@ -1,5 +1,5 @@
-// Stand-in for Garvora.Sync's writer trust: may this device's person write orders.
-namespace Garvora.Sync;
+// Stand-in for Garvora.Auth.Aws: the writer trust of the signed-in identity (may this person write orders).
+namespace Garvora.Auth.Aws;
 
 public abstract record WriterTrust
 {
