@@ -162,7 +162,7 @@ public sealed class TablesView : UserControl
                 failed.VerticalAlignment = VerticalAlignment.Center;
                 body = failed;
                 break;
-            case { }:
+            default:
                 if (visible.Count == 0)
                 {
                     body = new EmptyState { Concept = "tables", Title = WorkStrings.NoTables };
