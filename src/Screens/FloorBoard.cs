@@ -433,6 +433,24 @@ internal sealed partial class FloorBoard : Grid
         Canvas.SetTop(fe, top);
     }
 
+    // Cells to canvas pixels. The pan is the canvas's transform, so only the scale applies here.
+    private double Sx(double x) => x * _view.Scale;
+    private double Sy(double y) => y * _view.Scale;
+
+    /// <summary>Each zone's name inside its top-left corner, in its frame colour; too narrow a zone shows none.</summary>
+    private void DrawAreaLabels()
+    {
+        for (var i = 0; i < _areas.Count; i++)
+        {
+            var area = _areas[i];
+            var tb = FitLabel(FloorAreas.Label(area, i, _hall.Name), area.W * _view.Scale - 12, 14,
+                area.IsOutdoor ? _areaColors.OutdoorStroke : _areaColors.IndoorStroke);
+            if (tb is null) continue;
+            Place(tb, Sx(area.X) + 6, Sy(area.Y) + 4);
+            _content.Children.Add(tb);
+        }
+    }
+
     private void DrawShape(FloorElement el)
     {
         var w = el.W * _view.Scale;

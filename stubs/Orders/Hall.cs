@@ -286,6 +286,11 @@ public sealed class HallRepository(IS3Storing storage, SessionManager sessions, 
         lock (_menus) return _menus.GetValueOrDefault(orderFolder + "|" + locale);
     }
 
+    /// <summary>The location's floor plan; null when it has none.</summary>
+    public async Task<HallPlan?> FetchPlanAsync(string locationId, CancellationToken token) =>
+        (await LocalPoint.ReadAsync(storage, sessions.Brand.DataBucket, $"users/{await OwnerAsync(token)}/locations/{locationId}/hall-plan.json", token)
+            .ConfigureAwait(false)).Deserialize<HallPlan>(GarvoraJson.Options);
+
     public async Task<IReadOnlyList<Reservation>> FetchReservationsAsync(string id, CancellationToken token) =>
         (await LocalPoint.ReadAsync(storage, sessions.Brand.DataBucket, await ReservationsKeyAsync(id, token), token).ConfigureAwait(false))
             .Deserialize<List<Reservation>>(GarvoraJson.Options) ?? [];
