@@ -65,3 +65,38 @@ internal static class FloorPlaces
     private static string? Initials(string? name) => name is null ? null
         : string.Concat(name.Split(' ', StringSplitOptions.RemoveEmptyEntries).Take(2).Select(w => char.ToUpperInvariant(w[0])));
 }
+
+/// <summary>The hall panel's reservations tab: which reservations it lists and what each status offers.</summary>
+internal static class HallReservations
+{
+    /// <summary>
+    /// The reservations of earlier days and of today (by local date), each in start order; later
+    /// days and unreadable starts are not listed.
+    /// </summary>
+    public static (List<Reservation> Past, List<Reservation> Today) Split(IEnumerable<Reservation> all, DateTime today)
+    {
+        var dated = all.Select(r => (R: r, At: Coursing.ParseIsoMs(r.Start))).Where(x => x.At is not null).OrderBy(x => x.At)
+            .Select(x => (x.R, Day: DateTimeOffset.FromUnixTimeMilliseconds(x.At!.Value).ToLocalTime().Date)).ToList();
+        return (dated.Where(x => x.Day < today.Date).Select(x => x.R).ToList(), dated.Where(x => x.Day == today.Date).Select(x => x.R).ToList());
+    }
+
+    /// <summary>The statuses a reservation can be moved to from its status, with their action labels.</summary>
+    public static IReadOnlyList<(string Status, string Label)> Actions(string status) => status.Trim().ToLowerInvariant() switch
+    {
+        "pending" => [("confirmed", WorkStrings.PosHallRsvActionConfirm), ("cancelled", WorkStrings.PosHallRsvActionCancel)],
+        "confirmed" => [("seated", WorkStrings.PosHallRsvActionSeat), ("no_show", WorkStrings.PosHallRsvActionNoShow),
+            ("cancelled", WorkStrings.PosHallRsvActionCancel)],
+        "seated" or "arrived" => [("completed", WorkStrings.PosHallRsvActionComplete)],
+        _ => [],
+    };
+
+    public static string StatusLabel(string status) => status.Trim().ToLowerInvariant() switch
+    {
+        "confirmed" => WorkStrings.PosHallRsvStatusConfirmed,
+        "seated" or "arrived" => WorkStrings.PosHallRsvStatusSeated,
+        "completed" => WorkStrings.PosHallRsvStatusCompleted,
+        "cancelled" or "canceled" => WorkStrings.PosHallRsvStatusCancelled,
+        "no_show" => WorkStrings.PosHallRsvStatusNoShow,
+        _ => WorkStrings.PosHallRsvStatusPending,
+    };
+}

@@ -1,5 +1,8 @@
 // Stand-in for Garvora.Orders.Hall: the hall's documents (tables, menu, waiters, reservations) as
-// the local point stores them. Working replacement.
+// the local point stores them. Working replacement; it also plays the server's part for the
+// reservation signals (signals/update/{domain}/{id}.rsv.json in the orders bucket): they are applied
+// to the location's reservations when those are read, then removed.
+using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
@@ -291,9 +294,49 @@ public sealed class HallRepository(IS3Storing storage, SessionManager sessions, 
         (await LocalPoint.ReadAsync(storage, sessions.Brand.DataBucket, $"users/{await OwnerAsync(token)}/locations/{locationId}/hall-plan.json", token)
             .ConfigureAwait(false)).Deserialize<HallPlan>(GarvoraJson.Options);
 
-    public async Task<IReadOnlyList<Reservation>> FetchReservationsAsync(string id, CancellationToken token) =>
-        (await LocalPoint.ReadAsync(storage, sessions.Brand.DataBucket, await ReservationsKeyAsync(id, token), token).ConfigureAwait(false))
-            .Deserialize<List<Reservation>>(GarvoraJson.Options) ?? [];
+    /// <summary>
+    /// The location's reservations, once its pending signals are applied. A start given as a bare
+    /// time of day (the seed's) is that time today, local time.
+    /// </summary>
+    public async Task<IReadOnlyList<Reservation>> FetchReservationsAsync(string id, CancellationToken token)
+    {
+        var key = await ReservationsKeyAsync(id, token);
+        await ApplySignalsAsync(id, key, token).ConfigureAwait(false);
+        return ((await LocalPoint.ReadAsync(storage, sessions.Brand.DataBucket, key, token).ConfigureAwait(false))
+                .Deserialize<List<Reservation>>(GarvoraJson.Options) ?? [])
+            .Select(r => TimeSpan.TryParseExact(r.Start, @"hh\:mm", CultureInfo.InvariantCulture, out var at)
+                ? r with { Start = new DateTimeOffset(DateTime.Today + at).UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture) }
+                : r)
+            .ToList();
+    }
+
+    /// <summary>Applies the location's signal files to its reservations and removes them.</summary>
+    private async Task ApplySignalsAsync(string locationId, string key, CancellationToken ct)
+    {
+        if (storage is not FolderStorage store) return;
+        var bucket = sessions.Brand.OrdersBucket;
+        var signals = new List<(string Key, JsonObject Body)>();
+        foreach (var k in store.List(bucket, SignalFile.SignalPath("", "update")).Where(k => k.EndsWith(".rsv.json", StringComparison.Ordinal)))
+            if (await LocalPoint.ReadAsync(storage, bucket, k, ct).ConfigureAwait(false) is JsonObject body
+                && body["locationId"]?.GetValue<string>() == locationId)
+                signals.Add((k, body));
+        if (signals.Count == 0) return;
+        var list = await LocalPoint.ReadAsync(storage, sessions.Brand.DataBucket, key, ct).ConfigureAwait(false) as JsonArray ?? [];
+        // A signal for a reservation the location doesn't hold is dropped, as the server would.
+        foreach (var (_, body) in signals) Apply(list, body["reservationId"]?.GetValue<string>(), body);
+        await storage.UploadTextAsync(sessions.Brand.DataBucket, key, list.ToJsonString(), ct).ConfigureAwait(false);
+        foreach (var (k, _) in signals) store.Delete(bucket, k);
+    }
+
+    /// <summary>Sets the body's status, arrival and table on the reservation; false when the list has no such id.</summary>
+    private static bool Apply(JsonArray list, string? reservationId, JsonObject body)
+    {
+        if (list.OfType<JsonObject>().FirstOrDefault(r => r["id"]?.GetValue<string>() == reservationId) is not { } r) return false;
+        foreach (var field in (string[])["status", "arrivedAt", "tableId", "tableLabel"])
+            if (body[field] is { } value) r[field] = value.DeepClone();
+        r["updatedAt"] = DateTimeOffset.UtcNow.ToString("O");
+        return true;
+    }
 
     /// <summary>
     /// Sets the body's status, arrival and table on the location's reservation. The body's
@@ -303,18 +346,9 @@ public sealed class HallRepository(IS3Storing storage, SessionManager sessions, 
         string locationId, CancellationToken ct)
     {
         var key = await ReservationsKeyAsync(locationId, ct);
-        var list = (await LocalPoint.ReadAsync(storage, sessions.Brand.DataBucket, key, ct).ConfigureAwait(false))
-            .Deserialize<List<Reservation>>(GarvoraJson.Options) ?? [];
-        var i = list.FindIndex(r => r.Id == reservationId);
-        if (i < 0) return new SignalResult(false, "failed", null, "not_found");
-        list[i] = list[i] with
-        {
-            Status = (string?)body["status"] ?? list[i].Status,
-            TableId = (string?)body["tableId"] ?? list[i].TableId,
-            TableLabel = (string?)body["tableLabel"] ?? list[i].TableLabel,
-            UpdatedAt = DateTimeOffset.UtcNow.ToString("O"),
-        };
-        await storage.UploadTextAsync(sessions.Brand.DataBucket, key, GarvoraJson.Serialize(list), ct).ConfigureAwait(false);
+        var list = await LocalPoint.ReadAsync(storage, sessions.Brand.DataBucket, key, ct).ConfigureAwait(false) as JsonArray ?? [];
+        if (!Apply(list, reservationId, body)) return new SignalResult(false, "failed", null, "not_found");
+        await storage.UploadTextAsync(sessions.Brand.DataBucket, key, list.ToJsonString(), ct).ConfigureAwait(false);
         return new SignalResult(true, "applied", (string?)body["operationId"], null);
     }
 

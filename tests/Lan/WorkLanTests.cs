@@ -1,4 +1,6 @@
 using System.Text.Json.Nodes;
+using Garvora.Auth;
+using Garvora.Core.Signal;
 using Garvora.Core.Models;
 using Garvora.Core.Net;
 using Garvora.Core.Session;
@@ -59,5 +61,33 @@ public class WorkLanTests
         await lan.StopAndWipeAsync();
         Assert.Null(lan.BoundLocation);
         Assert.Equal(0, lan.ShiftChat.State.TotalUnread);
+    }
+
+    [Fact]
+    public async Task A_reservation_status_change_reaches_the_stored_reservation_once_the_journal_has_sent_it()
+    {
+        await using var p = await OrdersPoint.SignedInAsync("giorgi@fen.local");
+        var auth = p.Auth;
+        var hall = new HallRepository(auth.Storage, auth.Sessions, p.Sync.Signals);
+        var grants = new OfflineGrantClient(new SecretOfflineGrantStore(auth.Secrets, "offline-grant"),
+            () => ValueTask.FromResult(auth.Sessions.Brand.ApiBase), () => auth.Sessions.CurrentIdTokenAsync(), () => "device-1", () => Task.CompletedTask);
+        await using var lan = new WorkLan(auth, p.Layout, p.Sync, grants, p.Monitor, hall, NullCoreLog.Instance);
+        var changed = 0;
+        lan.ReservationsChanged += () => changed++;
+        var before = await hall.FetchReservationsAsync("loc-main", default);
+        Assert.Equal("confirmed", before.Single(r => r.Id == "rsv-2").Status);
+
+        var result = await lan.UpdateReservationStatusAsync(LocalPoint.Owner, "loc-main", "rsv-2", "seated", tableId: "T4", tableLabel: "4");
+        Assert.True(result.Success);
+        Assert.True(changed >= 2); // the pending overlay, then its end
+        var signals = (FolderStorage)auth.Storage;
+        Assert.Single(signals.List(auth.Sessions.Brand.OrdersBucket, "signals/update/"));
+
+        var after = (await hall.FetchReservationsAsync("loc-main", default)).Single(r => r.Id == "rsv-2");
+        Assert.Equal(("seated", "T4", "4"), (after.Status, after.TableId, after.TableLabel));
+        var stored = (await LocalPoint.ReadAsync(auth.Storage, auth.Sessions.Brand.DataBucket,
+            $"users/{LocalPoint.Owner}/locations/loc-main/reservations.json"))!.AsArray();
+        Assert.NotNull(stored.Single(r => (string?)r!["id"] == "rsv-2")!["arrivedAt"]);
+        Assert.Empty(signals.List(auth.Sessions.Brand.OrdersBucket, "signals/update/"));
     }
 }

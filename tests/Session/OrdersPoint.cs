@@ -11,6 +11,7 @@ using Garvora.Orders.Shift;
 using Garvora.Orders.Signals;
 using Garvora.Orders.State;
 using Garvora.Sync;
+using WeldeFen.Lan;
 using WeldeFen.Session;
 using Xunit;
 
@@ -32,7 +33,8 @@ internal sealed class OrdersPoint : IAsyncDisposable
         var p = new OrdersPoint();
         Assert.True(await new SignInFlow(new AuthServicesSignInBackend(p.Auth, "windows", null), SignInOptions.Staff).SignInAsync(email, "pw"));
         var auth = p.Auth;
-        p.Sync = new SyncRuntime("waiter", p.Layout, auth.Storage, auth.Sessions, "1.0", "device-1", (_, _) => null, []);
+        p.Sync = new SyncRuntime("waiter", p.Layout, auth.Storage, auth.Sessions, "1.0", "device-1", (_, _) => null,
+            [("rsv-signal:", new WorkReservationSignalTransport(auth.Storage, () => auth.Sessions.Brand.OrdersBucket))]);
         await p.Sync.StartAsync();
         var live = new OrdersLiveList(new SessionOrdersListAuth(auth.Sessions), new SwrOrdersStore(auth.Cache),
             ct => auth.Storage.DownloadTextAsync(auth.Sessions.Brand.DataBucket, "users/" + LocalPoint.Owner + "/orders.user.json", ct),
