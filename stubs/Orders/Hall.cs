@@ -322,7 +322,7 @@ public sealed class HallRepository(IS3Storing storage, SessionManager sessions, 
                 signals.Add((k, body));
         if (signals.Count == 0) return;
         var list = await LocalPoint.ReadAsync(storage, sessions.Brand.DataBucket, key, ct).ConfigureAwait(false) as JsonArray ?? [];
-        // A signal for a reservation the location doesn't hold is dropped, as the server would.
+        // A signal for a reservation the location doesn't hold is removed unapplied.
         foreach (var (_, body) in signals) Apply(list, body["reservationId"]?.GetValue<string>(), body);
         await storage.UploadTextAsync(sessions.Brand.DataBucket, key, list.ToJsonString(), ct).ConfigureAwait(false);
         foreach (var (k, _) in signals) store.Delete(bucket, k);
