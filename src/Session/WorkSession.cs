@@ -393,6 +393,12 @@ public sealed class WorkSession : IAsyncDisposable
         // Raised even if every fetch failed, so the board repaints with the last-good data.
         TablesChanged?.Invoke(_tables);
     }
+    /// <summary>The location's reservations: the last fetch merged with the LAN set and the pending changes.</summary>
+    public List<Reservation> Reservations(string locationId)
+    {
+        var d = _reservations.TryGetValue(locationId, out var e) ? e : (Array.Empty<Reservation>(), 0L);
+        return Lan.MergeReservations(locationId, d.Data, d.At, PointNetworkStrings.ForLocale(Locale).GuestPiiHidden);
+    }
     /// <summary>The table's next reservation over the LAN-merged set; null = none.</summary>
     public Reservation? NextReservation(TableView t)
     {
