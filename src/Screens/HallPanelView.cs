@@ -143,8 +143,8 @@ public sealed class HallPanelView : UserControl
         var places = FloorPlaces.Of(plan, Tables(), _session.NextReservation, _session.CurrencyOf(_location!),
             DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
         _body.Content = new FloorBoard(plan, places,
-            new FloorBoard.Labels(WorkStrings.Table["PosHallSchemeZoomIn"], WorkStrings.Table["PosHallSchemeZoomOut"],
-                WorkStrings.FilterAll, WorkStrings.Table["PosHallSchemeBar"], WorkStrings.Table["PosHallSchemeKitchen"]),
+            new FloorBoard.Labels(WorkStrings.PosHallSchemeZoomIn, WorkStrings.PosHallSchemeZoomOut,
+                WorkStrings.FilterAll, WorkStrings.PosHallSchemeBar, WorkStrings.PosHallSchemeKitchen),
             _memory, el => Tap(el.TableId, false), el => Tap(el.TableId, true));
     }
 

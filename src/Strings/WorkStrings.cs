@@ -800,6 +800,10 @@ public static class WorkStrings
     public static string PosHallSchemeLegendReserved => Table.Get("PosHallSchemeLegendReserved");
     public static string PosHallSchemeLegendCall => Table.Get("PosHallSchemeLegendCall");
     public static string PosHallSchemeLegendReady => Table.Get("PosHallSchemeLegendReady");
+    public static string PosHallSchemeZoomIn => Table.Get("PosHallSchemeZoomIn");
+    public static string PosHallSchemeZoomOut => Table.Get("PosHallSchemeZoomOut");
+    public static string PosHallSchemeBar => Table.Get("PosHallSchemeBar");
+    public static string PosHallSchemeKitchen => Table.Get("PosHallSchemeKitchen");
     public static string PosHallRsvNew => Table.Get("PosHallRsvNew");
     public static string PosHallRsvShowPast => Table.Get("PosHallRsvShowPast");
     public static string PosHallRsvEmpty => Table.Get("PosHallRsvEmpty");
@@ -1820,6 +1824,10 @@ public static class WorkStrings
         "PosHallSchemeLegendReserved",
         "PosHallSchemeLegendCall",
         "PosHallSchemeLegendReady",
+        "PosHallSchemeZoomIn",
+        "PosHallSchemeZoomOut",
+        "PosHallSchemeBar",
+        "PosHallSchemeKitchen",
         "PosHallRsvNew",
         "PosHallRsvShowPast",
         "PosHallRsvEmpty",
@@ -2672,6 +2680,10 @@ public static class WorkStrings
         public const string PosHallSchemeLegendReserved = "PosHallSchemeLegendReserved";
         public const string PosHallSchemeLegendCall = "PosHallSchemeLegendCall";
         public const string PosHallSchemeLegendReady = "PosHallSchemeLegendReady";
+        public const string PosHallSchemeZoomIn = "PosHallSchemeZoomIn";
+        public const string PosHallSchemeZoomOut = "PosHallSchemeZoomOut";
+        public const string PosHallSchemeBar = "PosHallSchemeBar";
+        public const string PosHallSchemeKitchen = "PosHallSchemeKitchen";
         public const string PosHallRsvNew = "PosHallRsvNew";
         public const string PosHallRsvShowPast = "PosHallRsvShowPast";
         public const string PosHallRsvEmpty = "PosHallRsvEmpty";
