@@ -48,11 +48,12 @@ public sealed record StaffIdentity(string Sub, string Name, string Role);
 /// <summary>Reads the signed-in staff member from the point's staff list.</summary>
 public sealed class StaffRepository(Garvora.Core.Signal.IS3Storing storage, Garvora.Auth.Session.SessionManager sessions)
 {
-    public async Task<StaffIdentity?> IdentityAsync(CancellationToken ct = default)
+    /// <summary>The signed-in staff member; <see cref="InvalidOperationException"/> when nobody is signed in.</summary>
+    public async Task<StaffIdentity> IdentityAsync(CancellationToken ct = default)
     {
         var sub = await sessions.CurrentUserSubAsync(ct).ConfigureAwait(false);
         var owner = await sessions.CurrentOwnerIdAsync(ct).ConfigureAwait(false);
-        if (sub is null || owner is null) return null;
+        if (sub is null || owner is null) throw new InvalidOperationException("nobody is signed in");
         var staff = (await Garvora.Auth.LocalPoint.ReadAsync(storage, sessions.Brand.DataBucket,
                 Garvora.Auth.LocalPoint.StaffKey(owner), ct).ConfigureAwait(false))
             .Deserialize<List<Garvora.Auth.PointPerson>>(Garvora.Core.Json.GarvoraJson.Options) ?? [];
