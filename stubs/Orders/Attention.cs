@@ -97,11 +97,13 @@ public static class BannerCoalescer
 
     /// <summary>
     /// The next banner and whether it escalates (sound): a new table, or a more urgent kind on the
-    /// same table, escalates; a repeat within the window only takes the new text.
+    /// same table, escalates; a repeat within the window only takes the new text. A ready dish
+    /// shows as ready to serve, the kind whose banner offers Serve.
     /// </summary>
     public static (AttentionBanner, bool) Next(AttentionBanner? banner, AttentionKind kind, string orderId, string tableKey, string text,
         long nowTicks, long windowMs = WindowMs)
     {
+        if (kind == AttentionKind.Ready) kind = AttentionKind.ReadyToServe;
         var next = new AttentionBanner(kind, orderId, tableKey, text, nowTicks);
         if (banner is null || banner.TableKey != tableKey || nowTicks - banner.AtTicks > windowMs) return (next, true);
         return (next, Urgency(kind) > Urgency(banner.Kind));
