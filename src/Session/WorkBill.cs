@@ -78,6 +78,12 @@ public sealed class WorkBill(WorkSession session)
         langs ??= new ReceiptLang.Langs(GarvoraLanguage.Current);
         var second = langs.Second is { } lang && file is not null
             ? await SecondNamesAsync(order.LocationId, lang, file).ConfigureAwait(true) : null;
+        // A receipt in another language than the screen's names its lines in that language.
+        if (file is not null && !string.Equals(langs.Main, GarvoraLanguage.Current, StringComparison.OrdinalIgnoreCase))
+        {
+            var main = await SecondNamesAsync(order.LocationId, langs.Main, file).ConfigureAwait(true);
+            bill = bill with { Lines = bill.Lines.Select(l => main.GetValueOrDefault(l.LineId) is { } n ? l with { Name = n } : l).ToList() };
+        }
         var lines = Paper(bill, second);
         var body = new JsonObject
         {
