@@ -8,7 +8,7 @@ using Garvora.Orders.State;
 
 namespace Garvora.Orders.Attention;
 
-public enum AttentionKind { OrderWaiting, ReadyToServe, ReadyCollapsed, Bill, Ack, Ready, Arriving, PartlyReady, Called, Order, ItemReady }
+public enum AttentionKind { OrderWaiting, ReadyToServe, ReadyCollapsed, Bill, Ack, Ready }
 
 /// <summary>Something on the attention list: a waiting guest, a bill, ready lines, a new order.</summary>
 public sealed record AttentionItem(AttentionKind Kind, string OrderId, int OrderNumber, string? TableLabel, string? Reason,
@@ -29,7 +29,7 @@ public static class AttentionScope
     /// </summary>
     public static bool ShouldAlert(ScopeContext ctx, AttentionKind kind, string? waiterSub, string? qrCode)
     {
-        if (ctx.Monitor) return kind is AttentionKind.Ack or AttentionKind.Order or AttentionKind.Ready or AttentionKind.ItemReady;
+        if (ctx.Monitor) return kind is AttentionKind.Ack or AttentionKind.Ready;
         if (ctx.NotifyAll || Taking.OrderRules.IsManagerRole(ctx.Role)) return true;
         if (!string.IsNullOrEmpty(waiterSub)) return waiterSub == ctx.Me;
         return qrCode is null || ctx.MyTableCodeIds.Contains(qrCode) || !ctx.AssignedTables.Contains(qrCode);
@@ -72,9 +72,9 @@ public static class AttentionText
         var where = tableName is { Length: > 0 } t ? s("notifTableTitle").Replace("{table}", t) : s("notifOrderNumTitle").Replace("{num}", orderNumber);
         var what = kind switch
         {
-            AttentionKind.OrderWaiting or AttentionKind.Called => callReason is null ? s("notifGuestCallsWaiter") : reason(callReason),
+            AttentionKind.OrderWaiting => callReason is null ? s("notifGuestCallsWaiter") : reason(callReason),
             AttentionKind.Bill => reason("bill"),
-            AttentionKind.Ready or AttentionKind.ItemReady or AttentionKind.ReadyToServe or AttentionKind.ReadyCollapsed or AttentionKind.PartlyReady =>
+            AttentionKind.Ready or AttentionKind.ReadyToServe or AttentionKind.ReadyCollapsed =>
                 items.Count > 0 ? s("notifReadyItems").Replace("{items}", string.Join(", ", items)) : s("notifOrderReady"),
             _ => s("notifNewOrder"),
         };
@@ -111,9 +111,9 @@ public static class BannerCoalescer
 
     private static int Urgency(AttentionKind k) => k switch
     {
-        AttentionKind.OrderWaiting or AttentionKind.Called => 3,
+        AttentionKind.OrderWaiting => 3,
         AttentionKind.Bill => 2,
-        AttentionKind.Ack or AttentionKind.Order => 1,
+        AttentionKind.Ack => 1,
         _ => 0,
     };
 }
