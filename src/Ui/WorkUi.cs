@@ -229,7 +229,8 @@ public static class Ux
         if (flex > 0) button.HorizontalAlignment = HorizontalAlignment.Stretch;
         if (testId is not null) AutomationProperties.SetAutomationId(button, testId);
         AutomationProperties.SetName(button, name);
-        button.Click += (_, _) => onClick();
+        // Click bubbles: a button inside the card (going, accept, bell) must not also open the card.
+        button.Click += (_, e) => { if (ReferenceEquals(e.OriginalSource, button)) onClick(); };
         return button;
     }
 

@@ -273,7 +273,10 @@ public sealed class OrdersMonitorController
     public void SetPendingOverlay(Func<IReadOnlyList<OrderSummary>, IReadOnlyList<OrderSummary>> overlay)
     {
         _overlay = overlay;
-        Publish(ui => ui);
+        // Raised only when the overlay changes the rows: listeners of the change set it again.
+        IReadOnlyList<OrderSummary> raw, shown;
+        using (_lock.EnterScope()) (raw, shown) = (_raw, _ui.Orders);
+        if (!overlay(raw).SequenceEqual(shown)) Publish(ui => ui);
     }
 
     // ---- actions ---------------------------------------------------------------------------

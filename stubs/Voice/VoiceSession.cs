@@ -113,7 +113,8 @@ public sealed class VoiceAssistantView : UserControl
         Loaded += (_, _) => { session.StateChanged += OnState; Show(session.State); };
         Unloaded += (_, _) => session.StateChanged -= OnState;
 
-        var corner = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Bottom, Margin = new Thickness(16) };
+        // Bottom left: the shells keep their own buttons (new order, pay) at the bottom right.
+        var corner = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Bottom, Margin = new Thickness(16) };
         corner.Children.Add(status);
         corner.Children.Add(speaker);
         corner.Children.Add(talk);

@@ -6,6 +6,8 @@ using Garvora.Core.Net;
 using Garvora.Core.Session;
 using Garvora.Core.Support;
 using Garvora.Orders.Hall;
+using Garvora.Orders.Signals;
+using Garvora.Orders.Taking;
 using Garvora.Sync;
 using WeldeFen.Lan;
 using WeldeFen.Session;
@@ -89,5 +91,34 @@ public class WorkLanTests
             $"users/{LocalPoint.Owner}/locations/loc-main/reservations.json"))!.AsArray();
         Assert.NotNull(stored.Single(r => (string?)r!["id"] == "rsv-2")!["arrivedAt"]);
         Assert.Empty(signals.List(auth.Sessions.Brand.OrdersBucket, "signals/update/"));
+    }
+
+    [Fact]
+    public async Task A_sent_ticket_shows_in_the_list_and_on_my_table_and_the_list_settles()
+    {
+        await using var p = await OrdersPoint.SignedInAsync("giorgi@fen.local");
+        var auth = p.Auth;
+        var hall = new HallRepository(auth.Storage, auth.Sessions, p.Sync.Signals);
+        var grants = new OfflineGrantClient(new SecretOfflineGrantStore(auth.Secrets, "offline-grant"),
+            () => ValueTask.FromResult(auth.Sessions.Brand.ApiBase), () => auth.Sessions.CurrentIdTokenAsync(), () => "device-1", () => Task.CompletedTask);
+        await using var lan = new WorkLan(auth, p.Layout, p.Sync, grants, p.Monitor, hall, NullCoreLog.Instance);
+        await p.Monitor.StartAsync("en");
+        var codes = await hall.FetchCodesAsync(default);
+        var menu = await hall.FetchMenuAsync(p.Monitor.OrderFolder("loc-main"), "en", default);
+        var lines = TakingLogic.Add([], menu.Categories[0].Items[0], null);
+
+        var (id, result) = await TakingLogic.SubmitAsync(p.Monitor.Actions, p.Monitor.OrderFolder("loc-main"), "loc-main", lines, null,
+            oid => TakingLogic.CreatePayload(oid, lines, OrderPayloads.NowIso(), "en", codes[0], null, 2, null, null, "GEL"));
+        Assert.True(result.Success);
+        var changes = 0;
+        p.Monitor.OrdersChanged += _ => Interlocked.Increment(ref changes);
+        await lan.OnJournalChangedAsync();
+        await p.Monitor.RefreshAsync();
+        await Task.Delay(300);
+        Assert.InRange(changes, 1, 5); // the overlay's refresh does not raise the list again and again
+
+        var mine = WorkLanModels.EffectiveMyTableCodes("staff-giorgi", await hall.FetchWaitersAsync(default), lan.HallBreaks);
+        var t1 = TablesLogic.BuildTables(p.Monitor.Orders.Orders, codes, null, mine).Single(t => t.CodeId == "T1");
+        Assert.Equal((id, true, 18.0), (t1.Orders.Single().OrderId, t1.Mine, t1.TotalAmount));
     }
 }
