@@ -513,6 +513,9 @@ internal sealed class Overlay : Adorner
     public static Overlay? Show(FrameworkElement anchor, FrameworkElement child)
     {
         var window = Window.GetWindow(anchor) ?? Application.Current?.MainWindow;
+        // Content just put in the window (a screen popped back) joins its visual tree only at the
+        // next layout, and until then has no adorner layer above it: lay it out now.
+        window?.UpdateLayout();
         var layer = window?.Content is UIElement content ? AdornerLayer.GetAdornerLayer(content) : null;
         if (layer is null || VisualTreeHelper.GetParent(layer) is not AdornerDecorator { Child: { } root }) return null;
         var overlay = new Overlay(root, layer, child);
