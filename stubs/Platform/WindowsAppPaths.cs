@@ -61,7 +61,11 @@ public static class DpapiSecretStore
                 ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, DataProtectionScope.CurrentUser));
         }
 
-        public void Delete(string name) => File.Delete(PathOf(name));
+        // A secret never set has no folder either, and File.Delete throws for a missing folder.
+        public void Delete(string name)
+        {
+            if (File.Exists(PathOf(name))) File.Delete(PathOf(name));
+        }
 
         private string PathOf(string name) =>
             Path.Combine(root, string.Concat(name.Select(c => char.IsLetterOrDigit(c) || c is '-' or '.' ? c : '_')));
