@@ -396,15 +396,14 @@ public sealed class WorkSession : IAsyncDisposable
     /// <summary>The location's reservations: the last fetch merged with the LAN set and the pending changes.</summary>
     public List<Reservation> Reservations(string locationId)
     {
+        // An unknown location merges with an empty list stamped 0, so the LAN set alone decides.
         var d = _reservations.TryGetValue(locationId, out var e) ? e : (Array.Empty<Reservation>(), 0L);
         return Lan.MergeReservations(locationId, d.Data, d.At, PointNetworkStrings.ForLocale(Locale).GuestPiiHidden);
     }
     /// <summary>The table's next reservation over the LAN-merged set; null = none.</summary>
     public Reservation? NextReservation(TableView t)
     {
-        // An unknown location merges with an empty list stamped 0, so the LAN set alone decides.
-        var d = _reservations.TryGetValue(t.LocationId, out var e) ? e : (Array.Empty<Reservation>(), 0L);
-        var merged = Lan.MergeReservations(t.LocationId, d.Data, d.At, PointNetworkStrings.ForLocale(Locale).GuestPiiHidden);
+        var merged = Reservations(t.LocationId);
         return merged.Count > 0
             ? HallLogic.NextTableReservation(merged, t.CodeId, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()) : null;
     }
