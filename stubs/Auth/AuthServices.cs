@@ -55,23 +55,21 @@ public sealed class LocalCache(string root)
 {
     public string? Read(string name)
     {
-        var path = Path.Combine(root, Safe(name));
+        var path = Path.Combine(root, FileSecretStore.Safe(name));
         return File.Exists(path) ? File.ReadAllText(path) : null;
     }
 
     public DateTimeOffset? WrittenAt(string name)
     {
-        var path = Path.Combine(root, Safe(name));
+        var path = Path.Combine(root, FileSecretStore.Safe(name));
         return File.Exists(path) ? File.GetLastWriteTimeUtc(path) : null;
     }
 
     public void Write(string name, string text)
     {
         Directory.CreateDirectory(root);
-        File.WriteAllText(Path.Combine(root, Safe(name)), text);
+        File.WriteAllText(Path.Combine(root, FileSecretStore.Safe(name)), text);
     }
-
-    private static string Safe(string name) => string.Concat(name.Select(c => char.IsLetterOrDigit(c) || c is '-' or '.' ? c : '_'));
 }
 
 /// <summary>The locations the signed-in staff member may work at (null: all of the owner's).</summary>
@@ -107,5 +105,6 @@ public sealed class FileSecretStore(string root) : ISecretStore
         if (File.Exists(path)) File.Delete(path);
     }
 
-    private static string Safe(string name) => string.Concat(name.Select(c => char.IsLetterOrDigit(c) || c is '-' or '.' ? c : '_'));
+    /// <summary>A name as a file name: anything but letters, digits, '-' and '.' becomes '_'.</summary>
+    internal static string Safe(string name) => string.Concat(name.Select(c => char.IsLetterOrDigit(c) || c is '-' or '.' ? c : '_'));
 }
