@@ -20,15 +20,21 @@ namespace WeldeFen.Tests.Lan;
 /// <summary>WorkLan over the point network's runtime: frames that reach it change what the screens read.</summary>
 public class WorkLanTests
 {
+    /// <summary>WorkLan as WorkSession builds it, with the installation's offline grants.</summary>
+    static WorkLan Lan(OrdersPoint p, HallRepository hall)
+    {
+        var auth = p.Auth;
+        var grants = new OfflineGrantClient(new SecretOfflineGrantStore(auth.Secrets, "offline-grant"),
+            () => ValueTask.FromResult(auth.Sessions.Brand.ApiBase), () => auth.Sessions.CurrentIdTokenAsync(), () => "device-1", () => Task.CompletedTask);
+        return new WorkLan(auth, p.Layout, p.Sync, grants, p.Monitor, hall, NullCoreLog.Instance);
+    }
+
     [Fact]
     public async Task Frames_from_the_point_network_reach_the_tables_the_menu_the_ticket_and_the_chat()
     {
         await using var p = await OrdersPoint.SignedInAsync("giorgi@fen.local");
         var auth = p.Auth;
-        var grants = new OfflineGrantClient(new SecretOfflineGrantStore(auth.Secrets, "offline-grant"),
-            () => ValueTask.FromResult(auth.Sessions.Brand.ApiBase), () => auth.Sessions.CurrentIdTokenAsync(), () => "device-1", () => Task.CompletedTask);
-        await using var lan = new WorkLan(auth, p.Layout, p.Sync, grants, p.Monitor,
-            new HallRepository(auth.Storage, auth.Sessions, p.Sync.Signals), NullCoreLog.Instance);
+        await using var lan = Lan(p, new HallRepository(auth.Storage, auth.Sessions, p.Sync.Signals));
         var raised = new List<string>();
         lan.HallChanged += () => raised.Add("hall");
         lan.StoplistChanged += () => raised.Add("stoplist");
@@ -71,9 +77,7 @@ public class WorkLanTests
         await using var p = await OrdersPoint.SignedInAsync("giorgi@fen.local");
         var auth = p.Auth;
         var hall = new HallRepository(auth.Storage, auth.Sessions, p.Sync.Signals);
-        var grants = new OfflineGrantClient(new SecretOfflineGrantStore(auth.Secrets, "offline-grant"),
-            () => ValueTask.FromResult(auth.Sessions.Brand.ApiBase), () => auth.Sessions.CurrentIdTokenAsync(), () => "device-1", () => Task.CompletedTask);
-        await using var lan = new WorkLan(auth, p.Layout, p.Sync, grants, p.Monitor, hall, NullCoreLog.Instance);
+        await using var lan = Lan(p, hall);
         var changed = 0;
         lan.ReservationsChanged += () => changed++;
         var before = await hall.FetchReservationsAsync("loc-main", default);
@@ -99,9 +103,7 @@ public class WorkLanTests
         await using var p = await OrdersPoint.SignedInAsync("giorgi@fen.local");
         var auth = p.Auth;
         var hall = new HallRepository(auth.Storage, auth.Sessions, p.Sync.Signals);
-        var grants = new OfflineGrantClient(new SecretOfflineGrantStore(auth.Secrets, "offline-grant"),
-            () => ValueTask.FromResult(auth.Sessions.Brand.ApiBase), () => auth.Sessions.CurrentIdTokenAsync(), () => "device-1", () => Task.CompletedTask);
-        await using var lan = new WorkLan(auth, p.Layout, p.Sync, grants, p.Monitor, hall, NullCoreLog.Instance);
+        await using var lan = Lan(p, hall);
         await p.Monitor.StartAsync("en");
         var codes = await hall.FetchCodesAsync(default);
         var menu = await hall.FetchMenuAsync(p.Monitor.OrderFolder("loc-main"), "en", default);
