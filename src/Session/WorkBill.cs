@@ -77,11 +77,11 @@ public sealed class WorkBill(WorkSession session)
     {
         langs ??= new ReceiptLang.Langs(GarvoraLanguage.Current);
         var second = langs.Second is { } lang && file is not null
-            ? await SecondNamesAsync(order.LocationId, lang, file).ConfigureAwait(true) : null;
+            ? await LineNamesAsync(order.LocationId, lang, file).ConfigureAwait(true) : null;
         // A receipt in another language than the screen's names its lines in that language.
         if (file is not null && !string.Equals(langs.Main, GarvoraLanguage.Current, StringComparison.OrdinalIgnoreCase))
         {
-            var main = await SecondNamesAsync(order.LocationId, langs.Main, file).ConfigureAwait(true);
+            var main = await LineNamesAsync(order.LocationId, langs.Main, file).ConfigureAwait(true);
             bill = bill with { Lines = bill.Lines.Select(l => main.GetValueOrDefault(l.LineId) is { } n ? l with { Name = n } : l).ToList() };
         }
         var lines = Paper(bill, second);
@@ -123,8 +123,8 @@ public sealed class WorkBill(WorkSession session)
         return mark.Success ? (outcome, null, at) : (outcome, mark.Error ?? mark.Status, null);
     }
 
-    /// <summary>Each bill line's item name in the second language, from the location's menu in that language.</summary>
-    private async Task<IReadOnlyDictionary<string, string>> SecondNamesAsync(string locationId, string lang, OrderFile file)
+    /// <summary>Each bill line's item name in a language, from the location's menu in that language.</summary>
+    private async Task<IReadOnlyDictionary<string, string>> LineNamesAsync(string locationId, string lang, OrderFile file)
     {
         var menu = await session.Hall.FetchMenuAsync(session.Monitor.OrderFolder(locationId), lang, default).ConfigureAwait(true);
         var names = menu.Categories.SelectMany(c => c.Items).Concat(menu.Uncategorized)
