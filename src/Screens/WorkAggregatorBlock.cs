@@ -44,12 +44,18 @@ public static class WorkAggregatorBlock
             panel.Children.Add(Ux.Row(
                 Ux.Button(AggregatorText.Fill(t.AcceptTitle, ("channel", channel.Name)), "order-agg-accept",
                     () => _ = AcceptSheetAsync(anchor, t, channel.Name, AggregatorActions.PrepPresets[2],
-                        m => _ = aggregators.Controller.AcceptAsync(live.OrderId, channel, m)), ButtonKind.Primary, !busy),
+                        m => _ = RefreshOnSuccessAsync(session, aggregators.Controller.AcceptAsync(live.OrderId, channel, m))), ButtonKind.Primary, !busy),
                 Ux.Button(t.RejectConfirm, "order-agg-reject",
                     () => _ = RejectSheetAsync(anchor, t, channel.Name,
-                        r => _ = aggregators.Controller.RejectAsync(live.OrderId, channel, r)), ButtonKind.Danger, !busy)));
+                        r => _ = RefreshOnSuccessAsync(session, aggregators.Controller.RejectAsync(live.OrderId, channel, r))), ButtonKind.Danger, !busy)));
         }
         return Ux.Group("order-aggregator", new Border { Padding = new Thickness(10), Margin = new Thickness(0, 8, 0, 0), Child = panel }, channel.Name);
+    }
+
+    /// <summary>An action that succeeded reads the orders again, so its buttons leave at once.</summary>
+    private static async Task RefreshOnSuccessAsync(Session.WorkSession session, Task<bool> action)
+    {
+        if (await action) await session.Monitor.RefreshAsync();
     }
 
     private static FrameworkElement Stretch(FrameworkElement e)

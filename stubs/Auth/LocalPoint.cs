@@ -4,6 +4,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Garvora.Core.Json;
 using Garvora.Core.Signal;
+using Garvora.Orders.Data;
 
 namespace Garvora.Auth;
 
@@ -21,7 +22,9 @@ public static class LocalPoint
 
     /// <summary>
     /// Copies the seed documents into an empty store. The seed maps each key of the data bucket to
-    /// its document; "{owner}" in a key stands for <see cref="Owner"/>.
+    /// its document; "{owner}" in a key stands for <see cref="Owner"/>. Then the seed's open orders
+    /// (LocalPoint/orders.json) are created as a create command creates them, "{now}" in them
+    /// standing for this first start.
     /// </summary>
     public static void EnsureSeeded(FolderStorage store, string bucket)
     {
@@ -31,6 +34,11 @@ public static class LocalPoint
         var seed = JsonNode.Parse(stream)!.AsObject();
         foreach (var (key, doc) in seed)
             store.UploadTextAsync(bucket, key.Replace("{owner}", Owner), doc!.ToJsonString()).GetAwaiter().GetResult();
+        using var orders = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream("Garvora.LocalPoint.orders.json")!);
+        foreach (var order in JsonNode.Parse(orders.ReadToEnd().Replace("{now}", DateTimeOffset.UtcNow.ToString("O")))!.AsArray())
+            OrderStore.ApplyAsync(store, AuthServices.LocalBrand.OrdersBucket, OrderStore.Folder(Owner, (string)order!["locationId"]!),
+                Guid.NewGuid().ToString("N"), Guid.NewGuid().ToString("N"), "create", new JsonObject { ["order"] = order.DeepClone() })
+                .GetAwaiter().GetResult();
     }
 
     public static string StaffKey(string owner) => $"users/{owner}/staff/staff.json";

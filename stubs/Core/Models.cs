@@ -38,6 +38,8 @@ public sealed record OrderSummary
     public bool WaiterCallAcknowledged { get; init; }
     public GuestAllergy? GuestAllergy { get; init; }
     public OrderAcceptanceFacts? AcceptanceFacts { get; init; }
+    /// <summary>Who accepted the guest's or the platform's order.</summary>
+    public Garvora.Orders.Logic.AcceptedBy? AcceptedBy { get; init; }
     /// <summary>The first held course and since when it waits, for the course-hold clocks.</summary>
     public OrderHold? Hold { get; init; }
 }

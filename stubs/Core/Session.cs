@@ -43,8 +43,8 @@ public static class JournaledSignals
     public static SignalResult Result(CommandRecord? outcome) => outcome switch
     {
         null => new SignalResult(false, "failed", null, "unknown_operation"),
-        { State: CommandState.Success or CommandState.Deduped } r => new SignalResult(true, "applied", r.OperationId, null, r.OperationId),
-        { State: CommandState.Failed or CommandState.Quarantined } r => new SignalResult(false, "failed", null, r.Error ?? "failed", r.OperationId),
+        { State: CommandState.Success or CommandState.Deduped, Error: null } r => new SignalResult(true, "applied", r.OperationId, null, r.OperationId),
+        { State: CommandState.Failed or CommandState.Quarantined or CommandState.Deduped } r => new SignalResult(false, "failed", null, r.Error ?? "failed", r.OperationId),
         var r => new SignalResult(false, "queued", r.OperationId, null, r.OperationId),
     };
 }

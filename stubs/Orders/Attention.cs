@@ -38,7 +38,10 @@ public static class AttentionScope
 
 public static class AttentionCenter
 {
-    /// <summary>Calls and bill requests first (longest waiting first), then ready lines, then unseen new orders.</summary>
+    /// <summary>
+    /// Calls and bill requests first (longest waiting first), then ready lines, then unseen new
+    /// orders; an order that calls is listed once, as its call.
+    /// </summary>
     public static IReadOnlyList<AttentionItem> Build(OrdersUi ui, HashSet<string> unseen, Func<OrderSummary, AttentionKind, bool> inScope,
         Func<OrderSummary, string?> tableName)
     {
@@ -55,7 +58,7 @@ public static class AttentionCenter
             .OrderBy(i => i.SinceMs ?? long.MaxValue)
             .Concat(Of(AttentionKind.ReadyToServe, o => TablesLogic.ReadyItemCount(o) > 0,
                 o => Item(o, AttentionKind.ReadyToServe, ready: TablesLogic.ReadyItemCount(o))))
-            .Concat(Of(AttentionKind.Ack, o => unseen.Contains(o.OrderId), o => Item(o, AttentionKind.Ack, since: Coursing.ParseIsoMs(o.CreatedAt))))
+            .Concat(Of(AttentionKind.Ack, o => unseen.Contains(o.OrderId) && !Calls(o), o => Item(o, AttentionKind.Ack, since: Coursing.ParseIsoMs(o.CreatedAt))))
             .ToList();
     }
 }
@@ -64,7 +67,7 @@ public static class AttentionText
 {
     /// <summary>
     /// The line for the kind: "{table}: " (or "#n: ") then what happened, with the reason of a call
-    /// or the items that are ready. <c>s</c> gives a text by its field name, <c>reason</c> a call reason's label.
+    /// (an acknowledge handed a reason is that call) or the items that are ready. <c>s</c> gives a text by its field name, <c>reason</c> a call reason's label.
     /// </summary>
     public static string Title(Func<string, string> s, Func<string, string> reason, AttentionKind kind, string? tableName,
         string orderNumber, string? callReason, IReadOnlyList<string> items)
@@ -73,6 +76,7 @@ public static class AttentionText
         var what = kind switch
         {
             AttentionKind.OrderWaiting => callReason is null ? s("notifGuestCallsWaiter") : reason(callReason),
+            AttentionKind.Ack when callReason is not null => reason(callReason),
             AttentionKind.Bill => reason("bill"),
             AttentionKind.Ready or AttentionKind.ReadyToServe or AttentionKind.ReadyCollapsed =>
                 items.Count > 0 ? s("notifReadyItems").Replace("{items}", string.Join(", ", items)) : s("notifOrderReady"),

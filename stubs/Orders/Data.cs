@@ -259,6 +259,7 @@ public static class OrderStore
             WaiterCallAcknowledged = f.WaiterCall?.Acknowledged ?? false,
             GuestAllergy = f.GuestAllergy,
             AcceptanceFacts = f.AcceptanceFacts,
+            AcceptedBy = f.AcceptedBy,
             Hold = CourseHold.HoldOf(f.Items, f.CreatedAt),
         };
     }

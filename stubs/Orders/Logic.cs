@@ -110,7 +110,7 @@ public sealed class OrderAcceptancePolicy(AcceptanceStaff me, Func<string, bool>
     public AcceptanceVerdict? Judge(OrderSummary o, IReadOnlyList<LocationInfo> locations, long nowMs)
     {
         bool aggregator = OrderAcceptanceRule.IsAggregator(o.Source);
-        if (!(o.Status == "placed" || aggregator && o.Status == "new")) return null;
+        if (!(o.Status == "placed" || aggregator && o.Status == "new" && o.AcceptedBy is null)) return null;
         var settings = OrderAcceptanceInputs.SettingsFor(locations, o.LocationId);
         var source = o.Source?.Trim().ToLowerInvariant();
         var channel = aggregator ? "aggregator"

@@ -401,7 +401,8 @@ public sealed class OrdersMonitorController
 
     /// <summary>
     /// Sends one command for the order, marks it in flight meanwhile, then reloads. A refused or
-    /// failed command flashes on the open order and is kept as a notice that can be retried.
+    /// failed command flashes on the open order and is kept as a notice that can be retried; a
+    /// lost race (already accepted, not pending) is no failure of this device.
     /// </summary>
     private async Task<SignalResult> RunAsync(OrderSummary o, string op, JsonObject args, string? flash,
         IReadOnlyList<string>? lines = null, string? unconfirmed = null)
@@ -424,7 +425,9 @@ public sealed class OrdersMonitorController
         }
         finally { Busy(o.OrderId, lines, false); }
         if (r.Success || r.Status == "queued") Flash(o, r.Success ? flash : Strings.Get("FlashPending"));
-        else if (r.Error is not ("already_accepted" or "not_pending"))
+        // A lost accept keeps its row, which shows who won, until the next load drops it.
+        else if (r.Error == "already_accepted") return r;
+        else if (r.Error is not "not_pending")
         {
             Flash(o, Strings.Get("FlashActionFailed"));
             using (_lock.EnterScope())

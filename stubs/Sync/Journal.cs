@@ -234,8 +234,9 @@ public sealed class SyncEngine : IDisposable
         SendResult.Answered { Outcome: ServerOutcome.Applied a } => Journal.UpdateAsync(rec.OperationId,
             r => r with { State = a.Receipt == "duplicate" ? CommandState.Deduped : CommandState.Success, Error = null },
             a.ResolvedIds),
+        // A refusal the app shows as a conflict (someone else was first) is settled, not failed.
         SendResult.Answered { Outcome: ServerOutcome.Rejected j } => Journal.UpdateAsync(rec.OperationId,
-            r => r with { State = CommandState.Failed, Error = j.Error }),
+            r => r with { State = j.Error is "already_accepted" or "not_pending" ? CommandState.Deduped : CommandState.Failed, Error = j.Error }),
         SendResult.Unreadable u => Journal.UpdateAsync(rec.OperationId,
             r => r with { State = CommandState.Quarantined, Error = u.Reason }),
         SendResult.NotDelivered n => Journal.UpdateAsync(rec.OperationId,

@@ -121,6 +121,6 @@ public class WorkLanTests
 
         var mine = WorkLanModels.EffectiveMyTableCodes("staff-giorgi", await hall.FetchWaitersAsync(default), lan.HallBreaks);
         var t1 = TablesLogic.BuildTables(p.Monitor.Orders.Orders, codes, null, mine).Single(t => t.CodeId == "T1");
-        Assert.Equal((id, true, 18.0), (t1.Orders.Single().OrderId, t1.Mine, t1.TotalAmount));
+        Assert.Equal((true, true), (t1.Orders.Any(o => o.OrderId == id), t1.Mine)); // beside the seed's order at table 1
     }
 }

@@ -10,15 +10,20 @@ public class WorkAggregatorsTests
     static readonly AggregatorChannel Wolt = AggregatorActions.ChannelOf("wolt")!;
 
     [Fact]
-    public async Task A_platform_order_is_accepted_with_its_prep_time_and_another_declined_with_a_reason()
+    public async Task The_seeded_platform_order_is_accepted_with_its_prep_time_and_another_declined_with_a_reason()
     {
         await using var point = await OrdersPoint.SignedInAsync("giorgi@fen.local");
-        var take = await point.PlaceAsync("new", "wolt", table: null);
         var decline = await point.PlaceAsync("new", "wolt", table: null);
-        var aggregators = new WorkAggregators(point.Auth, () => new AcceptedBy("staff-giorgi", "Giorgi", "waiter"));
+        await point.Monitor.StartAsync("en");
+        using var incoming = point.Incoming();
+        await incoming.StartAsync();
+        var take = incoming.Rows().Single(r => r.Order.Source == "wolt" && r.OrderId != decline).OrderId;
+        var aggregators = incoming.Aggregators;
 
         Assert.True(await aggregators.Controller.AcceptAsync(take, Wolt, 25));
         Assert.True(await aggregators.Controller.RejectAsync(decline, Wolt, " Out of khachapuri "));
+        await point.Monitor.RefreshAsync();
+        Assert.DoesNotContain(incoming.Rows(), r => r.Order.Source == "wolt"); // an accepted platform order waits no more
 
         var taken = await point.FileAsync(take);
         Assert.Equal(("staff-giorgi", 25), (taken.AcceptedBy?.Sub, taken.UnknownFields!["prepMinutes"].GetInt32()));
