@@ -1,5 +1,5 @@
-// Stand-in for Garvora.Mail.UI's texts: the mail screens' string table. The catalog is not in the
-// repository, so each text is its key (see GarvoraStringTable).
+// Stand-in for Garvora.Mail.UI's texts: the mail screens' string table, from the English catalog
+// Strings.mail.en.json (see GarvoraStringTable).
 using Garvora.UI.Localization;
 
 namespace Garvora.Mail.UI;

@@ -1,5 +1,5 @@
-// Stand-in for Garvora.Tsd.Strings: the warehouse terminal's texts. The text catalog is not in the
-// repository, so each text is its key (see GarvoraStringTable).
+// Stand-in for Garvora.Tsd.Strings: the warehouse terminal's texts, from the English catalog
+// Strings.tsd.en.json (see GarvoraStringTable).
 using Garvora.UI.Localization;
 
 namespace Garvora.Tsd.Strings;

@@ -1,7 +1,7 @@
 // Stand-in for Garvora.UI.Localization: the string tables and the current UI language.
-// The text catalogs are not in the repository: a table holds the texts of a manifest resource
-// named "{baseName}.{catalog}.{lang}.json" when the assembly carries one, and answers the key
-// itself for a text it doesn't hold.
+// A table holds the texts of a manifest resource named "{baseName}.{catalog}.{lang}.json" when
+// the assembly carries one (English ships for every table), else English's, and answers the key
+// itself for a text neither holds.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Reflection;

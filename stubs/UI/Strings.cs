@@ -1,5 +1,5 @@
-// Stand-in for Garvora.UI.Strings: the framework's own UI texts, read through string tables
-// (GarvoraStringTable answers the key itself for a text it doesn't hold). Working replacement.
+// Stand-in for Garvora.UI.Strings: the framework's own UI texts, read through string tables from
+// their English catalogs (UiStrings.ui.en.json, RecoveryStrings.recovery.en.json). Working replacement.
 using Garvora.UI.Localization;
 
 namespace Garvora.UI.Strings;
