@@ -35,7 +35,11 @@ public static partial class Program
         var uiPrefs = new UiPreferencesStore(Path.Combine(layout.Root, "ui-prefs.json"));
 
         var app = new Application { ShutdownMode = ShutdownMode.OnMainWindowClose };
-        app.DispatcherUnhandledException += (_, e) => telemetry.Capture(e.Exception, "work.ui", fatal: false);
+        app.DispatcherUnhandledException += (_, e) =>
+        {
+            telemetry.Capture(e.Exception, "work.ui", fatal: false);
+            e.Handled = true;
+        };
         GarvoraTheme.Install(app);
         GarvoraTheme.Apply(uiPrefs.Load());
 

@@ -344,7 +344,7 @@ public sealed class WorkShiftChatController : IDisposable
         : id.StartsWith("dm:", StringComparison.Ordinal) ? ShiftChatChannelKind.Dm
         : ShiftChatChannelKind.Group;
 
-    private static string Iso(DateTimeOffset t) => t.UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", System.Globalization.CultureInfo.InvariantCulture);
+    private static string Iso(DateTimeOffset t) => t.ToLocalTime().ToString("yyyy-MM-dd'T'HH:mm:ss.fffzzz", System.Globalization.CultureInfo.InvariantCulture);
 
     private static List<OutboxItem> LoadOutbox(string path)
     {

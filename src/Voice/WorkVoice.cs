@@ -37,7 +37,7 @@ public sealed class WorkVoice
 
     /// <summary>One voice per session: `For()` hands the same object to whoever passes the same session.</summary>
     public static WorkVoice For(WorkSession session, ICoreLog? log = null) =>
-        PerSession.GetValue(session, s => new WorkVoice(s, LoadPrefs(), log ?? NullCoreLog.Instance));
+        PerSession.GetValue(session, s => new WorkVoice(s, LoadPrefs(), log ?? s.Log));
 
     public static WorkVoicePrefs LoadPrefs() => new(Path.Combine(WindowsAppPaths.For("Work").Root, "work-voice.json"));
 

@@ -33,7 +33,7 @@ internal static class ChatRoutes
         var msg = new JsonObject
         {
             ["id"] = Guid.NewGuid().ToString("N"), ["clientMsgId"] = clientMsgId, ["text"] = text,
-            ["ts"] = DateTimeOffset.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'"),
+            ["ts"] = DateTimeOffset.Now.ToString("yyyy-MM-dd'T'HH:mm:ss.fffzzz", System.Globalization.CultureInfo.InvariantCulture),
             ["authorSub"] = r.Caller.Sub, ["authorName"] = r.Caller.Name, ["authorRole"] = r.Caller.Role,
         };
         doc.Add(msg.DeepClone());

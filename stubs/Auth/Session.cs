@@ -29,7 +29,8 @@ public sealed class SessionManager
     private readonly ICoreLog _log;
     private readonly Lock _lock = new();
     private KeptSignIn? _current;
-    private bool _dormant;
+    /// <summary>When the session was last found dormant; null while the sign-in is valid.</summary>
+    private DateTimeOffset? _dormantAt;
 
     public SessionManager(AppDataLayout layout, FolderStorage store, BrandInfo brand, ICoreLog log)
     {
@@ -48,7 +49,7 @@ public sealed class SessionManager
 
     public string? WsUrl => null;
 
-    /// <summary>Raised once when the kept sign-in is found no longer valid.</summary>
+    /// <summary>Raised when the kept sign-in is found no longer valid, again at most once a minute while it stays so.</summary>
     public event Action? SessionDormant;
 
     /// <summary>A key of the signed-in person for local caches: owner and sub; empty when signed out.</summary>
@@ -64,7 +65,7 @@ public sealed class SessionManager
         if (File.Exists(_path) && GarvoraJson.TryDeserialize<KeptSignIn>(File.ReadAllText(_path), out var k)
             && k.ExpiresAt > DateTimeOffset.UtcNow)
             kept = k;
-        using (_lock.EnterScope()) { _current = kept; _dormant = false; }
+        using (_lock.EnterScope()) { _current = kept; _dormantAt = null; }
         return Task.CompletedTask;
     }
 
@@ -102,7 +103,7 @@ public sealed class SessionManager
             DateTimeOffset.UtcNow + Lifetime);
         Directory.CreateDirectory(Path.GetDirectoryName(_path)!);
         File.WriteAllText(_path, GarvoraJson.Serialize(kept));
-        using (_lock.EnterScope()) { _current = kept; _dormant = false; }
+        using (_lock.EnterScope()) { _current = kept; _dormantAt = null; }
         _log.Info("auth", "signed in: " + kept.Sub);
         return kept;
     }
@@ -115,7 +116,8 @@ public sealed class SessionManager
 
     /// <summary>
     /// The kept sign-in while it is valid. An expired one, or one of a staff member no longer on
-    /// the staff list, makes the session dormant: <see cref="SessionDormant"/> is raised once.
+    /// the staff list, makes the session dormant: <see cref="SessionDormant"/> is raised, and again
+    /// at most once a minute while the sign-in stays invalid.
     /// </summary>
     private KeptSignIn? Valid()
     {
@@ -126,7 +128,12 @@ public sealed class SessionManager
             && (!c.Staff || LocalPoint.Staff(_store, Brand.DataBucket, c.Owner).Any(p => p.Sub == c.Sub));
         if (valid) return c;
         bool raise;
-        using (_lock.EnterScope()) { raise = !_dormant; _dormant = true; }
+        var now = DateTimeOffset.UtcNow;
+        using (_lock.EnterScope())
+        {
+            raise = _dormantAt is not { } at || now - at >= TimeSpan.FromMinutes(1);
+            if (raise) _dormantAt = now;
+        }
         if (raise)
         {
             _log.Warn("auth", "the kept sign-in is no longer valid");

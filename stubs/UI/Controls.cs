@@ -184,8 +184,8 @@ public sealed class NavigationShell : Border
 
 /// <summary>
 /// A modal dialog: title, the Content, and a primary and a secondary button. Shown by
-/// <see cref="GarvoraDialogs.ShowAsync"/>; primary closes with true, secondary, Escape and (unless
-/// CloseOnBackdrop is off) a tap on the backdrop with false.
+/// <see cref="GarvoraDialogs.ShowAsync"/>; primary (or Enter) closes with true, secondary, Escape and
+/// (unless CloseOnBackdrop is off) a tap on the backdrop with false.
 /// </summary>
 public sealed class GarvoraDialog : ContentControl
 {
@@ -269,7 +269,10 @@ public sealed class GarvoraDialog : ContentControl
         var backdrop = new Grid { Background = new SolidColorBrush(Color.FromArgb(0x80, 0, 0, 0)), Children = { card } };
         backdrop.MouseLeftButtonDown += (_, _) => { if (CloseOnBackdrop) RequestClose(false); };
         backdrop.PreviewKeyDown += (_, e) => { if (e.Key == Key.Escape) { e.Handled = true; RequestClose(false); } };
-        card.Loaded += (_, _) => card.MoveFocus(new TraversalRequest(FocusNavigationDirection.First));
+        // Enter that no input or button of the dialog took confirms, as the primary button does.
+        backdrop.KeyDown += (_, e) => { if (e.Key == Key.Enter && _primary.IsEnabled) { e.Handled = true; RequestClose(true); } };
+        // First focus: the first input of the content, else the first button.
+        card.Loaded += (_, _) => { if (!MoveFocus(new TraversalRequest(FocusNavigationDirection.First))) card.MoveFocus(new TraversalRequest(FocusNavigationDirection.First)); };
 
         var overlay = Overlay.Show(anchor, backdrop);
         if (overlay is null) return false;

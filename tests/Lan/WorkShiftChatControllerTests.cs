@@ -31,6 +31,8 @@ public class WorkShiftChatControllerTests
         chat.Send("  hi  ");
         Assert.Equal(("hi", "pending"), (chat.State.Messages.Single().Text, chat.State.Messages.Single().DeliveredVia));
         Assert.True(changes > 0);
+        var offset = DateTimeOffset.Now.ToString("zzz", System.Globalization.CultureInfo.InvariantCulture);
+        Assert.EndsWith(offset, chat.State.Messages.Single().Ts); // the point's local time, not UTC
         Assert.Equal("pending", Make().State.Messages.Single().DeliveredVia);  // kept across a restart
 
         chat.UpdateCloudConnected(true);
@@ -40,6 +42,7 @@ public class WorkShiftChatControllerTests
         Assert.Empty(fresh.State.Messages);
         await fresh.RefreshCloudAsync(default);
         Assert.Equal(("hi", "cloud"), (fresh.State.Messages.Single().Text, fresh.State.Messages.Single().DeliveredVia));
+        Assert.EndsWith(offset, fresh.State.Messages.Single().Ts);
 
         chat.OnCloudWsFrame(new JsonObject
         {
