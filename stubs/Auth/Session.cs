@@ -124,11 +124,11 @@ public sealed class SessionManager
         KeptSignIn? c;
         using (_lock.EnterScope()) c = _current;
         if (c is null) return null;
-        bool valid = c.ExpiresAt > DateTimeOffset.UtcNow
+        var now = DateTimeOffset.UtcNow;
+        bool valid = c.ExpiresAt > now
             && (!c.Staff || LocalPoint.Staff(_store, Brand.DataBucket, c.Owner).Any(p => p.Sub == c.Sub));
         if (valid) return c;
         bool raise;
-        var now = DateTimeOffset.UtcNow;
         using (_lock.EnterScope())
         {
             raise = _dormantAt is not { } at || now - at >= TimeSpan.FromMinutes(1);
