@@ -108,7 +108,7 @@ public sealed class AcceptingFreshness
     {
         if (!drift.Contains(current.Id, StringComparer.OrdinalIgnoreCase)) return current;
         if (state.KeyOf(current.Id) is not { } k) return current;
-        var f = fresh.FirstOrDefault(l => l.Id == current.Id);
+        var f = fresh.FirstOrDefault(l => string.Equals(l.Id, current.Id, StringComparison.OrdinalIgnoreCase));
         // Guest-order fields are copied only once the fresh settings agree with the snapshot's
         // Enabled. Otherwise the current entry is kept until a later reread.
         if (f is not null

@@ -211,15 +211,18 @@ public sealed class AcceptingOrdersController : IDisposable
     {
         // An empty list returns before Busy is set.
         if (locationIds.Count is 0) return;
+        // Read before Busy is set, so a Clear from here on is noticed.
+        var gen = Volatile.Read(ref _generation);
         // Busy is set before waiting on the semaphore, so it shows while another round still holds
-        // it.
+        // it; a wait that is cancelled clears it again.
         Update(s => s with {
             Busy = true, Failed = false, DeniedReason = null,
         });
 
         var failed = false;
         string? denied = null;
-        await _mutex.WaitAsync(ct).ConfigureAwait(false);
+        try { await _mutex.WaitAsync(ct).ConfigureAwait(false); }
+        catch { Update(s => s with { Busy = false }); throw; }
         try
         {
             foreach (var lid in locationIds.Distinct(StringComparer.Ordinal))
@@ -227,7 +230,7 @@ public sealed class AcceptingOrdersController : IDisposable
                 try
                 {
                     var snap = await _api.SetAsync(lid, on, _deviceId(), ct).ConfigureAwait(false);
-                    Update(s => With(s, lid, snap));
+                    if (gen == Volatile.Read(ref _generation)) Update(s => With(s, lid, snap));
                 }
                 catch (AcceptorsDeniedException ex)
                 {
@@ -245,14 +248,15 @@ public sealed class AcceptingOrdersController : IDisposable
         {
             _mutex.Release();
             // Runs also when the loop is cancelled. Failed and DeniedReason from this round
-            // replace those from earlier rounds.
+            // replace those from earlier rounds; after a Clear only Busy is cleared.
+            var current = gen == Volatile.Read(ref _generation);
             Update(s => s with {
                 Busy = false,
-                Failed = failed,
-                DeniedReason = denied,
+                Failed = current ? failed : s.Failed,
+                DeniedReason = current ? denied : s.DeniedReason,
             });
         }
-        EnsurePulse();
+        if (gen == Volatile.Read(ref _generation)) EnsurePulse();
     }
 
     /// <summary>
@@ -263,6 +267,7 @@ public sealed class AcceptingOrdersController : IDisposable
         // Only locations this device has switched on, taken before waiting.
         var on = State.ByLocation.Where(kv => kv.Value.MeOn).Select(kv => kv.Key).ToList();
         if (on.Count is 0) return;
+        var gen = Volatile.Read(ref _generation);
         await _mutex.WaitAsync(ct).ConfigureAwait(false);
         try
         {
@@ -271,7 +276,7 @@ public sealed class AcceptingOrdersController : IDisposable
                 try
                 {
                     var snap = await _api.SetAsync(lid, false, _deviceId(), ct).ConfigureAwait(false);
-                    Update(s => With(s, lid, snap));
+                    if (gen == Volatile.Read(ref _generation)) Update(s => With(s, lid, snap));
                 }
                 catch (Exception ex) when (ex is not OperationCanceledException)
                 {
@@ -283,7 +288,7 @@ public sealed class AcceptingOrdersController : IDisposable
         {
             _mutex.Release();
         }
-        EnsurePulse();
+        if (gen == Volatile.Read(ref _generation)) EnsurePulse();
     }
 
     /// <summary>

@@ -64,7 +64,7 @@ public sealed class WorkReservationOutbox
             status, arrived, tableId, tableLabel, now);
         await _gate.WaitAsync(ct).ConfigureAwait(false);
         // The file is saved before Changed fires. Changed is raised after the gate is released.
-        try { _items.Add(op); SaveLocked(); }
+        try { lock (_gate) _items.Add(op); SaveLocked(); }
         finally { _gate.Release(); }
         Changed?.Invoke();
         return op;
@@ -99,7 +99,7 @@ public sealed class WorkReservationOutbox
     {
         await _gate.WaitAsync().ConfigureAwait(false);
         // A file that cannot be deleted is ignored. The in-memory queue is empty either way.
-        try { _items.Clear(); try { if (File.Exists(_path)) File.Delete(_path); } catch (IOException) { } }
+        try { lock (_gate) _items.Clear(); try { if (File.Exists(_path)) File.Delete(_path); } catch (IOException) { } }
         finally { _gate.Release(); }
         Changed?.Invoke();
     }

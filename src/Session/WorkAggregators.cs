@@ -118,7 +118,7 @@ public sealed class WorkAggregators
                     System.Text.Encoding.UTF8.GetBytes(body.ToJsonString()),
                     "application/json", token, extra, ct);
             }
-            catch (Exception e) when (AuthHttp.IsNetwork(e) && e is not HttpRequestException)
+            catch (Exception e) when (AuthHttp.IsNetwork(e))
             {
                 throw new IOException("order-action: сеть", e); 
             }

@@ -138,9 +138,14 @@ public sealed class WorkIncoming : IDisposable
             {
                 // best effort: an unreadable staff record or permission
                 // file leaves the defaults
-                var me = await SendAsync(HttpMethod.Get, "/admin/staff/me", null, ct);
-                // A non-2xx reply leaves body null, so the staff record falls back to defaults.
-                body = me.Status is >= 200 and < 300 ? me.Body : null;
+                try
+                {
+                    var me = await SendAsync(HttpMethod.Get, "/admin/staff/me", null, ct);
+                    // A non-2xx reply leaves body null, so the staff record falls back to defaults.
+                    body = me.Status is >= 200 and < 300 ? me.Body : null;
+                }
+                catch (AcceptorsApiException e)
+                { _log.Info("incoming", "staff/me: умолчания (" + e.Message + ")"); }
                 try
                 {
                     var brand = await _auth.Sessions.BrandAsync(ct);
@@ -389,12 +394,11 @@ public sealed class WorkIncoming : IDisposable
     /// stop it.
     void UpdateRepeat()
     {
-        bool should;
-        // Checked again under the lock, so a repeat timer exists only while ringing is due. The
-        // first repeat comes 6 seconds after the ring, then every 6 seconds.
-        using (_lock.EnterScope()) should = _ring.ShouldRepeat(_prefs.IncomingSound);
+        // Decided and applied under one lock, so a repeat timer exists only while ringing is due.
+        // The first repeat comes 6 seconds after the ring, then every 6 seconds.
         using (_lock.EnterScope())
         {
+            var should = _ring.ShouldRepeat(_prefs.IncomingSound);
             if (should && _repeat is null)
                 _repeat = new Timer(_ => OnRepeat(), null, TimeSpan.FromSeconds(6), TimeSpan.FromSeconds(6));
             else if (!should && _repeat is not null)

@@ -817,8 +817,10 @@ public sealed class WorkLan : IAsyncDisposable
         var overlay = WorkLanModels.ParseHallPatch(patch, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
         lock (_lock)
         {
-            // The overlay is replaced whole by each patch. Patches are not checked against the
-            // bound location here.
+            // The overlay is replaced whole by each patch. Patches for any location other than the
+            // bound one are dropped, as for the stop list.
+            if (!string.Equals(patch.Loc, _boundLocation, StringComparison.Ordinal))
+                return;
             _hallOverlay = overlay;
         }
         HallChanged?.Invoke();

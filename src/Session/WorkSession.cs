@@ -305,7 +305,10 @@ public sealed class WorkSession : IAsyncDisposable
             // Stamped after the fetch completes. The merge uses this time to weigh the cloud map
             // against the LAN overlay.
             _cloudWaitersAtMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-            ApplyWaitersState(false);
+            // The loaded codes and "my tables" rebuild the board, and the hall goes out to the
+            // point's peers.
+            ApplyWaitersState(true);
+            RecomputeTables();
             PublishTables(mutate: t => t with { Loading = false, Error = null });
         }
         catch (Exception ex)

@@ -49,6 +49,9 @@ public static class WorkVoiceSettings
         keysRow.Children.Add(Labelled(WorkStrings.VoiceKeysLabel, WorkStrings.VoiceKeysHint));
         panel.Children.Add(keysRow);
         panel.Children.Add(keysPanel);
+        // Leaving or closing the panel drops an armed capture too, and the rows show their plain
+        // binding text again.
+        keysPanel.Unloaded += (_, _) => { CancelCapture(); RenderKeys(keysPanel, prefs); };
 
         panel.Children.Add(Switch(WorkStrings.VoiceDndLabel, WorkStrings.VoiceDndHint,
             prefs.Dnd, "settings-voice-dnd", on => prefs.Dnd = on));

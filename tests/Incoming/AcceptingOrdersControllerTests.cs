@@ -13,12 +13,15 @@ public class AcceptingOrdersControllerTests
         public readonly Dictionary<string, HashSet<string>> Accepting = new();
         public readonly List<(HttpMethod Method, string Path, JsonObject? Body)> Calls = [];
         public Func<string, AcceptorsReply?> Override = _ => null;
+        /// <summary>While set and not completed, every answer waits for it (a slow network).</summary>
+        public TaskCompletionSource? Hold;
 
-        public Task<AcceptorsReply> Send(HttpMethod method, string path, JsonObject? body, CancellationToken ct)
+        public async Task<AcceptorsReply> Send(HttpMethod method, string path, JsonObject? body, CancellationToken ct)
         {
             Calls.Add((method, path, body));
+            if (Hold is { } hold) await hold.Task;
             var loc = body?["locationId"]?.GetValue<string>() ?? path.Split("locationId=")[1];
-            if (Override(loc) is { } reply) return Task.FromResult(reply);
+            if (Override(loc) is { } reply) return reply;
             var set = Accepting.TryGetValue(loc, out var s) ? s : Accepting[loc] = [];
             if (body?["on"] is { } on)
             {
@@ -30,7 +33,7 @@ public class AcceptingOrdersControllerTests
                 ["me"] = new JsonObject { ["on"] = set.Contains("me"), ["reason"] = set.Contains("me") ? null : "manual" },
                 ["acceptingNow"] = new JsonArray(set.Select(x => (JsonNode)x).ToArray()),
             };
-            return Task.FromResult(new AcceptorsReply(200, snapshot.ToJsonString()));
+            return new AcceptorsReply(200, snapshot.ToJsonString());
         }
     }
 
@@ -93,6 +96,29 @@ public class AcceptingOrdersControllerTests
         Assert.True(c.State.Failed);
         Assert.Equal(2, warnings.Count);
         Assert.False(c.State.AnyOn);
+    }
+
+    [Fact]
+    public async Task A_cancelled_wait_behind_another_round_clears_busy_and_a_toggle_spanning_a_clear_writes_nothing()
+    {
+        var (c, server, _) = Make();
+        using var _ = c;
+        server.Hold = new();
+        var refresh = c.RefreshAsync(["l1"]); // holds the round while the network is slow
+
+        using var cts = new CancellationTokenSource();
+        var cancelled = c.SetAcceptingAsync(["l1"], true, cts.Token);
+        cts.Cancel();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => cancelled);
+        Assert.False(c.State.Busy);
+
+        var toggle = c.SetAcceptingAsync(["l2"], true);
+        c.Clear();
+        server.Hold.SetResult();
+        await Task.WhenAll(refresh, toggle);
+        Assert.Empty(c.State.ByLocation);
+        Assert.False(c.State.Busy);
+        Assert.False(c.Pulsing);
     }
 
     [Fact]

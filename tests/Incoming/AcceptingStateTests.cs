@@ -91,6 +91,7 @@ public class AcceptingStateTests
         var merged = AcceptingFreshness.ApplyReread(current, [nowOff], ["l1"], state);
         Assert.Equal("auto", merged.GuestOrderAcceptance);
         Assert.True(merged.WaiterApp!.Enabled);
+        Assert.Equal("auto", AcceptingFreshness.ApplyReread(current, [nowOff with { Id = "L1" }], ["l1"], state).GuestOrderAcceptance);
 
         Assert.True(AcceptingFreshness.OnHallBreak("L1", ["s1"], " s1 ", " l1 "));
         Assert.False(AcceptingFreshness.OnHallBreak("L1", ["s1"], "S1", "l1"));
