@@ -139,7 +139,7 @@ public sealed class BillView : UserControl
         }
         catch (Exception e) when (e is not OperationCanceledException)
         {
-            if (_bill == null)
+            if (_bill == null || showSpinner)
             {
                 var error = Ux.Text(WorkStrings.BillLoadFailed, "Garvora.Text.Title", Ux.Rgb(0xDC2626, 1), wrap: true);
                 error.Margin = new Thickness(20);

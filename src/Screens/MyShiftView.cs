@@ -24,6 +24,7 @@ public sealed class MyShiftView : UserControl
         Interval = TimeSpan.FromSeconds(15),
     };
     private ClockAction? _doneShown;
+    private int _doneTimer;
     private bool _geoOpen;
 
     public MyShiftView(WorkSession session, Action back)
@@ -184,7 +185,7 @@ public sealed class MyShiftView : UserControl
             if (_doneShown != done)
             {
                 _doneShown = done;
-                _ = ClearDoneLaterAsync();
+                _ = ClearDoneLaterAsync(++_doneTimer);
             }
         }
         else
@@ -276,12 +277,12 @@ public sealed class MyShiftView : UserControl
         _ => null,
     };
 
-    private async System.Threading.Tasks.Task ClearDoneLaterAsync()
+    private async System.Threading.Tasks.Task ClearDoneLaterAsync(int timer)
     {
         await System.Threading.Tasks.Task.Delay(3000);
-        // Skipped if the message has already gone. Otherwise a message shown after the delay could
-        // be cleared by this older timer.
-        if (C.Ui.Done != null) C.ClearMessage();
+        // Skipped if the message has already gone, or if a newer message started its own timer,
+        // so an older timer never clears it.
+        if (timer == _doneTimer && C.Ui.Done != null) C.ClearMessage();
     }
 
     private async System.Threading.Tasks.Task ConfirmEndAsync()

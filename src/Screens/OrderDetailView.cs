@@ -144,7 +144,7 @@ public sealed class OrderDetailView : UserControl
                 _host.OnClose();
                 return;
             }
-            if (d.Flash != null) _flashTimer.Start();
+            if (d.Flash != null) { _flashTimer.Stop(); _flashTimer.Start(); }
             Queue();
         });
     }

@@ -206,7 +206,7 @@ public sealed class PointNetworkView : UserControl
         var label = Ux.Row(
             new GarvoraIcon
             {
-                Glyph = st.Isolated ? "\uE7BA" : "\uE701",
+                Glyph = st.Isolated || st.Reason == "wifi_isolated" ? "\uE7BA" : "\uE701",
                 Foreground = Ux.Argb(color),
                 Margin = new Thickness(0, 0, 8, 0),
                 VerticalAlignment = VerticalAlignment.Center,

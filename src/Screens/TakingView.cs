@@ -168,7 +168,7 @@ public sealed class TakingView : UserControl
         }
         // A resumed draft already on disk must not be re-saved as itself; any
         // edit after render arms the debounce.
-        if (resume is null) { _draftSnap = DraftSnap(); }
+        _draftSnap = DraftSnap();
         // Stop first so each quiet window writes once.
         _draftTimer.Tick += (_, _) => { _draftTimer.Stop(); PersistDraftAsync(); };
         _orderNotes.TextChanged += (_, _) => ScheduleDraftSave();
@@ -631,6 +631,8 @@ public sealed class TakingView : UserControl
             owner = await _session.Drafts.OwnerIdAsync();
         }
         catch (Exception ex) when (ex is not OperationCanceledException) { return; }
+        // A send or discard may have cleared the draft during the lookup.
+        if (_sent) { return; }
         var notes = string.IsNullOrWhiteSpace(_orderNotes.Text) ? null : _orderNotes.Text;
         var draft = new TicketDraft
         {
@@ -755,13 +757,17 @@ public sealed class TakingView : UserControl
 
     private async Task LeaveAsync()
     {
-        // Flush an armed debounce now instead of waiting for the 300 ms window.
-        if (!_sending && !_sent && _draftTimer.IsEnabled)
+        // Flush an armed debounce now instead of waiting for the 300 ms window. The screen closes
+        // even when the save fails.
+        try
         {
-            _draftTimer.Stop();
-            await PersistDraftAsync();
+            if (!_sending && !_sent && _draftTimer.IsEnabled)
+            {
+                _draftTimer.Stop();
+                await PersistDraftAsync();
+            }
         }
-        _onDone(null);
+        finally { _onDone(null); }
     }
 
     /// The search box with a clear button, built once. The clear button is
