@@ -48,7 +48,7 @@ public static partial class Program
             LaunchArgs = args,
             PendingCallback = args.FirstOrDefault(a => a.StartsWith(Social.Scheme + "://", StringComparison.OrdinalIgnoreCase)),
         };
-        _ = ListenAsync(args2 => app.Dispatcher.BeginInvoke(() => window.OnActivated(args2)), log);
+        _ = ListenAsync(later => app.Dispatcher.BeginInvoke(() => window.OnActivated(later)), log);
         return app.Run(window);
     }
 
