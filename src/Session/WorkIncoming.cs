@@ -155,11 +155,11 @@ public sealed class WorkIncoming : IDisposable
                 catch (Exception e) when (e is not OperationCanceledException)
                 { _log.Info("incoming", "pos-permissions: умолчания (" + e.GetType().Name + ")"); }
             }
-            var me2 = WaiterAcceptanceMe.Of(body, sub, _myName(), isOwner, role => PosCanVoid.Of(perms, role));
-            using (_lock.EnterScope()) _me = me2;
+            var staff = WaiterAcceptanceMe.Of(body, sub, _myName(), isOwner, role => PosCanVoid.Of(perms, role));
+            using (_lock.EnterScope()) _me = staff;
             // Without a "me", no policy is set and no timer starts. Freshen and ApplyPolicy also
             // do nothing while Me is null.
-            if (me2 is null)
+            if (staff is null)
             {
                 _log.Info("incoming", "кто я не прочитан — политика приёма не ставится");
                 return;
