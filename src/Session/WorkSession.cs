@@ -25,7 +25,6 @@ using Garvora.UI.Localization;
 using WeldeFen.Incoming;
 using WeldeFen.Lan;
 using WeldeFen.Strings;
-using Make = Garvora.Core.Orders.GuestAllergy;
 
 namespace WeldeFen.Session;
 
@@ -112,17 +111,16 @@ public sealed class WorkSession : IAsyncDisposable
             null, null, log);
         // This also assigns the captured `lan`. It must come after Monitor and Hall are built, and
         // before DocReader and the LAN event subscriptions below.
-        WorkLan WorkLan = lan = new WorkLan(auth, layout, Sync, grants, Monitor, Hall, log);
-        Lan = WorkLan;
-        Orders.DocReader = WorkLan.ReadOrderDocAsync;
+        Lan = lan = new WorkLan(auth, layout, Sync, grants, Monitor, Hall, log);
+        Orders.DocReader = Lan.ReadOrderDocAsync;
         // Cloud frames also feed the shift chat.
-        if (ws is not null) ws.RawMessageReceived += WorkLan.ShiftChat.OnCloudWsFrame;
+        if (ws is not null) ws.RawMessageReceived += Lan.ShiftChat.OnCloudWsFrame;
         // A hall change re-merges waiter assignments before rebuilding. Presence and reservation
         // changes below only repaint the existing state.
-        WorkLan.HallChanged += () => OnUi(RecomputeTablesFromLan);
+        Lan.HallChanged += () => OnUi(RecomputeTablesFromLan);
         // Presence and reservations repaint the tables without a rebuild.
-        WorkLan.PresenceChanged += () => OnUi(() => TablesChanged?.Invoke(_tables));
-        WorkLan.ReservationsChanged += () => OnUi(() => TablesChanged?.Invoke(_tables));
+        Lan.PresenceChanged += () => OnUi(() => TablesChanged?.Invoke(_tables));
+        Lan.ReservationsChanged += () => OnUi(() => TablesChanged?.Invoke(_tables));
         // Mine-only is a remembered preference, read before init.
         _tables = _tables with { MineOnly = prefs.TablesMineOnly };
         Monitor.OrdersChanged += _ => OnUi(RecomputeTables);
@@ -150,7 +148,7 @@ public sealed class WorkSession : IAsyncDisposable
                 // A waiter on a hall break (per the LAN hall overlay) is not rung.
                 (sub, lid) => AcceptingFreshness.OnHallBreak(Lan.HallOverlay?.LocationId,
                     Lan.HallOverlay?.Breaks.Keys, sub, lid)) : null;
-        if (Incoming is not null) WorkLan.HallChanged += Incoming.OnHallChanged;
+        if (Incoming is not null) Lan.HallChanged += Incoming.OnHallChanged;
         GarvoraLanguage.Changed += OnLanguageChanged;
     }
 
@@ -279,12 +277,12 @@ public sealed class WorkSession : IAsyncDisposable
         await ReloadTablesAsync().ConfigureAwait(true);
         // The bind target is the location filter, or else the first location. With neither, the
         // LAN is not bound.
-        var awaiterLocation = Monitor.Orders.LocationFilter ?? Monitor.Orders.Locations.FirstOrDefault()?.Id;
-        if (!string.IsNullOrEmpty(awaiterLocation)) Lan.Bind(awaiterLocation);
+        var bindLocation = Monitor.Orders.LocationFilter ?? Monitor.Orders.Locations.FirstOrDefault()?.Id;
+        if (!string.IsNullOrEmpty(bindLocation)) Lan.Bind(bindLocation);
         if (Me is { } me)
         {
             // BoundLocation can be null if Bind did not take. The role falls back to "waiter".
-            Lan.ShiftChat.SetContext(Lan.BoundLocation ?? awaiterLocation, me.Sub, me.Name, me.Role ?? "waiter");
+            Lan.ShiftChat.SetContext(Lan.BoundLocation ?? bindLocation, me.Sub, me.Name, me.Role ?? "waiter");
             // Not awaited. This call and the two below run in the background, so StartAsync
             // returns before they finish.
             Lan.ShiftChat.RefreshCloudAsync(_life.Token);
@@ -426,7 +424,7 @@ public sealed class WorkSession : IAsyncDisposable
     public CdnMenu PeekMenu(string locationId) => Hall.PeekMenu(Monitor.OrderFolder(locationId), Locale);
 
     public async Task<(string OrderId, SignalResult Result)> SubmitTicketAsync(string locationId, IReadOnlyList<TicketLine> lines,
-        string? existingOrderId, TableCode? table, string notes, int? guests, Make? guestAllergy = null)
+        string? existingOrderId, TableCode? table, string notes, int? guests, GuestAllergy? guestAllergy = null)
     {
         var folder = Monitor.OrderFolder(locationId);
         var (id, result) = await TakingLogic.SubmitAsync(Actions, folder, locationId, lines, existingOrderId,
@@ -437,7 +435,7 @@ public sealed class WorkSession : IAsyncDisposable
         Sync.Kick();
         Lan.OnJournalChangedAsync();
         // One delayed monitor refresh after the submit. Fire-and-forget.
-        _ = System.Threading.Tasks.Task.Run(async () =>
+        _ = Task.Run(async () =>
         {
             // Two seconds, so the refresh reads the aggregate after the write has had time to
             // land. This task is not tied to the session lifetime.
@@ -448,7 +446,7 @@ public sealed class WorkSession : IAsyncDisposable
         return (id, result);
     }
 
-    public async Task<SignalResult> UpdateGuestAllergyAsync(string locationId, string orderId, Make value)
+    public async Task<SignalResult> UpdateGuestAllergyAsync(string locationId, string orderId, GuestAllergy value)
     {
         var result = await Actions.UpdateOrderFieldsAsync(Monitor.OrderFolder(locationId), orderId,
             TicketGuestAllergy.Patch(value, OrderPayloads.NowIso())).ConfigureAwait(true);
