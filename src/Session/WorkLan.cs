@@ -799,10 +799,10 @@ public sealed class WorkLan : IAsyncDisposable
     /// </summary>
     private static string BuildReservationLanSig(IReadOnlyList<LanEntry> entries)
     {
-        var sb = entries
+        var parts = entries
             .Where(e => e.Type == "reservation.status.set" || e.Route.StartsWith("rsv-signal:", StringComparison.Ordinal))
             .Select(e => $"{e.OperationId}:{(int)e.State}");
-        return string.Join("|", sb);
+        return string.Join("|", parts);
     }
 
     private void SyncChildStates()
