@@ -137,7 +137,7 @@ public sealed class WorkAttention : IDisposable
         ScopeContext ctx = Scope();
         HashSet<string> unseen;
         // A copy is taken so Build runs outside the lock on a set that later marks cannot change.
-        using (_lock.EnterScope()) { HashSet<string> u = new HashSet<string>(); foreach (string x in _unseen) u.Add(x); unseen = u; }
+        using (_lock.EnterScope()) unseen = new HashSet<string>(_unseen);
         IReadOnlyList<AttentionItem> items = AttentionCenter.Build(ui,
             unseen,
             (o, kind) => AttentionScope.ShouldAlert(ctx, kind, o.WaiterSub, o.QrCode),
