@@ -3,7 +3,7 @@ using Garvora.Orders;
 namespace WeldeFen.Home;
 
 /// <summary>
-/// One scanned receipt → table-session link (E8a). The label comes verbatim
+/// One scanned receipt → table-session link. The label comes verbatim
 /// from the opaque QR payload — never invented locally.
 /// </summary>
 /// <param name="Code">The receipt's acceptance pool ids (duplicates link once).</param>
@@ -14,7 +14,7 @@ public readonly record struct ScannedReceipt(IReadOnlyList<uint> Code, string La
     public override string ToString() => Label;
 }
 
-/// <summary>One table card on the Tables tab (U4.2).</summary>
+/// <summary>One table card on the Tables tab.</summary>
 /// <param name="Table">The reference-list row (no-table string rows included).</param>
 /// <param name="Mine">
 /// A session ticket naming THIS worker that is still open at the station
@@ -36,7 +36,7 @@ public sealed record WaiterTableTileModel(
     bool BillIssued,
     ScannedReceipt? Receipt);
 
-/// <summary>One order card on the Orders tab (U4.2): a local ticket.</summary>
+/// <summary>One order card on the Orders tab: a local ticket.</summary>
 /// <param name="Local">The ticket (our own, loaded back by its composite key).</param>
 /// <param name="Table">Its session's table label; null for a room (count-only) order.</param>
 /// <param name="Delivery">True for the delivery session.</param>

@@ -1,7 +1,7 @@
 namespace WeldeFen.Home;
 
 /// <summary>
-/// The two home tabs (U4.2 / U5.5 progressive navigation): these tabs
+/// The two home tabs (progressive navigation): these tabs
 /// switch the content area in place.
 /// </summary>
 public enum WaiterHomeTab { Tables, Orders }

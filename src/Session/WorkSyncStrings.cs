@@ -3,7 +3,7 @@ using WeldeFen.Strings;
 
 namespace WeldeFen.Session;
 
-/// <summary>Όλα τα Work κείμενα sync στον κατάλογο (Αρχή ΙΘ).</summary>
+/// <summary>Όλα τα Work κείμενα sync στον κατάλογο.</summary>
 public static class WorkSyncStrings
 {
     /// <summary>

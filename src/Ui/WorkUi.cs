@@ -160,7 +160,7 @@ public static class Ux
         return chip;
     }
 
-    /// <summary>A colored pill — the unconfirmed "not loaded yet" sign (U5.1).</summary>
+    /// <summary>A colored pill — the unconfirmed "not loaded yet" sign.</summary>
     public static Border Pill(string text, Brush color, Brush background, string? testId = null)
     {
         var border = new Border
@@ -182,7 +182,7 @@ public static class Ux
     }
 
     /// <summary>
-    /// The colored-pill recipe, one definition (U5.3): the "not loaded yet"
+    /// The colored-pill recipe, one definition: the "not loaded yet"
     /// sign and the "paid in" badge are the same control (12 pt bold text, 8/2
     /// padding, 12 radius, tint foreground + 16 % background).
     /// </summary>
@@ -287,7 +287,7 @@ public static class Ux
 
     /// <summary>
     /// Tablet/desktop two-region layout: detail fills the main column;
-    /// action/log panel pinned right (U4.3).
+    /// action/log panel pinned right.
     /// </summary>
     public static DockPanel Split(UIElement left, UIElement right)
     {
