@@ -351,7 +351,7 @@ public static class WorkLanModels {
         long cloudMs = cloudAtMs;
         foreach (var r in cloud) {
             byId[r.Id] = r;
-            if (ParseIsoMs(r.UpdatedAt) is { } rub && rub > cloudMs) cloudMs = rub;
+            if (ParseIsoMs(r.UpdatedAt) is { } updatedMs && updatedMs > cloudMs) cloudMs = updatedMs;
         }
         // Снапшот бронирования с LAN (снапшот старше облака не побеждает).
         if (snap != null && snap.Loc == locationId
@@ -405,18 +405,17 @@ public static class WorkLanModels {
             }
         }
         // Свежие наблюдения reservation.status.set (∪ rsv-signal:) поверх облака.
-        var now = nowMs;
         foreach (var e in lanEntries) {
             if (e.State == LanEntryState.Dead) continue;
             // Entries without a location apply to every location.
             if (!string.IsNullOrEmpty(e.LocationId) && !string.Equals(e.LocationId, locationId, StringComparison.Ordinal))
                 continue;
-            var is7 = e.Type == "reservation.status.set" || e.Route.StartsWith("rsv-signal:", StringComparison.Ordinal);
-            if (!is7) continue;
+            var isReservationStatus = e.Type == "reservation.status.set" || e.Route.StartsWith("rsv-signal:", StringComparison.Ordinal);
+            if (!isReservationStatus) continue;
             // A replayed entry is dropped only when all three hold: the cloud has a stamp, the
             // entry was created at or before it, and it is at least 15000 ms (15 s) old. Live
             // entries are never dropped here, and neither are replayed ones younger than 15 s.
-            if (e.State == LanEntryState.Replayed && cloudMs > 0 && e.CreatedAtMs <= cloudMs && now - e.CreatedAtMs >= 15000)
+            if (e.State == LanEntryState.Replayed && cloudMs > 0 && e.CreatedAtMs <= cloudMs && nowMs - e.CreatedAtMs >= 15000)
                 continue; // стейл: облако уже обогнало — доверяем облаку
             JsonObject? obj = null;
             // A malformed payload leaves obj null. The id can still come from an "rsv:" entity,
