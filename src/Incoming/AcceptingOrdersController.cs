@@ -138,11 +138,11 @@ public sealed class AcceptingOrdersController : IDisposable
             if (gen != Volatile.Read(ref _generation)) return;
 
             // True when any fetched location has taking enabled, by any device.
-            var changed = next.Values.Any(s => s.Enabled);
+            var anyEnabled = next.Values.Any(s => s.Enabled);
             Update(s => s with {
                 ByLocation = next,
                 // Отказ waiter_app_off снимается, когда приём где-то включён.
-                DeniedReason = changed && s.DeniedReason == "waiter_app_off"
+                DeniedReason = anyEnabled && s.DeniedReason == "waiter_app_off"
                     ? null : s.DeniedReason,
             });
         }
@@ -362,7 +362,7 @@ public sealed class AcceptingOrdersController : IDisposable
                     var seconds = State.ByLocation.Values
                         .Where(s => s.MeOn)
                         .Select(s => s.PulseSec)
-                        .DefaultIfEmpty(300)
+                        .DefaultIfEmpty(AcceptorsSnapshot.DefaultPulseSec)
                         .Min();
                     await _sleep(TimeSpan.FromSeconds(seconds), cts.Token)
                         .ConfigureAwait(false);
