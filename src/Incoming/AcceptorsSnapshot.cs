@@ -52,7 +52,7 @@ namespace WeldeFen.Incoming
                 var meOn = me is { } mo && mo.TryGetProperty("on", out var ons) && ons.ValueKind == JsonValueKind.True;
 
                 // Non-string and blank entries are dropped, and the set is case-sensitive.
-                var now = o.TryGetProperty("acceptingNow", out var an) && an.ValueKind == JsonValueKind.Array
+                var acceptingNow = o.TryGetProperty("acceptingNow", out var an) && an.ValueKind == JsonValueKind.Array
                     ? an.EnumerateArray()
                         .Where(x => x.ValueKind == JsonValueKind.String)
                         .Select(x => x.GetString()!.Trim())
@@ -69,7 +69,7 @@ namespace WeldeFen.Incoming
                     o.TryGetProperty("enabled", out var en) && en.ValueKind == JsonValueKind.True,
                     meOn,
                     !meOn && me is { } meR ? Str(meR, "reason") : null,
-                    now,
+                    acceptingNow,
                     pulse);
             }
             catch (JsonException)
