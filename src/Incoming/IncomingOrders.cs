@@ -35,11 +35,10 @@ namespace WeldeFen.Incoming
             }
 
             // Сначала кого ждут дольше; без времени — в конце; при равенстве — по номеру заказа.
-            var sorted = new List<IncomingRow>();
-            sorted.AddRange(rows
+            return rows
                 .OrderBy(r => r.PlacedAtMs ?? long.MaxValue)
-                .ThenBy(r => r.Order.OrderNumber));
-            return sorted;
+                .ThenBy(r => r.Order.OrderNumber)
+                .ToList();
         }
 
         /// <summary>Стол ещё ждёт официанта.</summary>
