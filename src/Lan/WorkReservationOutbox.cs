@@ -31,7 +31,7 @@ public sealed class WorkReservationOutbox
     }
 
     public static WorkReservationOutbox ForHall(string dataRoot, HallRepository hall, ICoreLog? log = null)
-        => new(Path.Combine(dataRoot, "waiter-rsv-outbox.json"),
+        => new(Path.Combine(dataRoot, WorkLanPersonGuard.ReservationOutboxFileName),
             async (op, ct) =>
             {
                 var body = new System.Text.Json.Nodes.JsonObject { ["status"] = op.Status, ["operationId"] = op.OperationId };
