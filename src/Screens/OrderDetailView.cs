@@ -566,7 +566,7 @@ public sealed class OrderDetailView : UserControl
 
         var busy = detail.PendingOrderAction;
         var terminal = status is "paid" or "cancelled";
-        var grid = new UniformGrid2();
+        var grid = new EqualColumns();
         if (!terminal && _host.OnAddItems is { } addItems)
             grid.Add(Button("＋ " + OrdersStrings.AddItems, "order-add-items",
                                      () => addItems(o), ButtonKind.Normal, !busy));
@@ -1262,7 +1262,7 @@ public sealed class OrderDetailView : UserControl
                                  acceptance is { CanReject: true };
             var canAcceptAnything = _session.Incoming is null ||
                                     acceptance is { CanAccept: true };
-            var grid = new UniformGrid2();
+            var grid = new EqualColumns();
             void Two(FrameworkElement e) => grid.Add(e);
             if (canRejectOrder && _host.OnReject is { } reject)
             {
@@ -1335,7 +1335,7 @@ public sealed class OrderDetailView : UserControl
         {
             if (_host.OnShowBill != null || _host.OnTransfer != null)
             {
-                var grid = new UniformGrid2();
+                var grid = new EqualColumns();
                 if (!pinned && _host.OnShowBill is { } bill)
                     grid.Add(Button("🧾 " + WorkStrings.BillBillAction, "order-bill",
                                              () => bill(o)));

@@ -7,7 +7,7 @@ namespace WeldeFen.Screens;
 /// A Grid that gives every added element its own equal-width star column, with a small gap before
 /// every column but the first.
 /// </summary>
-internal sealed class UniformGrid2
+internal sealed class EqualColumns
 {
     public Grid Panel { get; } = new();
 
