@@ -103,11 +103,11 @@ public static class AttentionViews
                     serve.MinHeight = 48; serve.Margin = new Thickness(0, 0, 8, 0);
                     acts.Children.Add(serve);
                 }
-                var open2 = Ux.Button(WorkStrings.AttentionOpen, "attention-open-" + it.OrderId,
+                var openButton = Ux.Button(WorkStrings.AttentionOpen, "attention-open-" + it.OrderId,
                     () => { dialog?.RequestClose(false); open(it.OrderId); },
                     ButtonKind.Normal, passThrough: true);
-                open2.MinHeight = 48;
-                acts.Children.Add(open2);
+                openButton.MinHeight = 48;
+                acts.Children.Add(openButton);
 
                 var row = Ux.Split(info, acts);
                 row.Margin = new Thickness(0, 6, 0, 6);

@@ -261,8 +261,8 @@ public sealed class BillView : UserControl
             return;
         }
         // Nothing is shown until a print has finished in this view.
-        if (_printDone is not { } done_) return;
-        var (text, color, testId) = done_.Outcome switch
+        if (_printDone is not { } done) return;
+        var (text, color, testId) = done.Outcome switch
         {
             PrecheckOutcome.Printed => ("✔ " + WorkStrings.BillPrintedOk, Ux.Rgb(0x059669, 1), "bill-print-ok"),
             PrecheckOutcome.Fiscal => ("✔ " + WorkStrings.BillPrintedOnRegister, Ux.Rgb(0x059669, 1), "bill-print-fiscal"),
@@ -275,14 +275,14 @@ public sealed class BillView : UserControl
         col.Children.Add(Ux.Group(testId, statusText, text));
         // The mark failure is listed separately from the print result, because a print can succeed
         // while saving its mark fails.
-        if (done_.MarkFailedReason is { } markErr)
+        if (done.MarkFailedReason is { } markErr)
         {
             var markLine = Ux.Text("⚠ " + WorkStrings.BillPrecheckMarkFailed(markErr), "Garvora.Text.Body", Ux.Rgb(0xB45309, 1), wrap: true);
             col.Children.Add(Ux.Group("bill-precheck-mark-failed", markLine, markLine.Text));
         }
         // Retry is offered only on a failed print, and it goes through Print with retry set to
         // true.
-        if (done_.Outcome is PrecheckOutcome.Failed)
+        if (done.Outcome is PrecheckOutcome.Failed)
         {
             var retry = Ux.Button(WorkStrings.BillRetry, "bill-print-retry", () => Print(retry: true));
             retry.HorizontalAlignment = HorizontalAlignment.Left;

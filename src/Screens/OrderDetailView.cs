@@ -737,12 +737,12 @@ public sealed class OrderDetailView : UserControl
             return null;
         }
         // A wait of 30 minutes or more turns the note red and bold; below that it stays amber.
-        var long_ = min >= 30;
+        var overdue = min >= 30;
         var tb = Ux.Text(
             OrdersStrings.CourseFireWaiting(min),
             "Garvora.Text.Caption",
-            Rgb(long_ ? 0xDC2626u : 0xB45309u, 1),
-            long_,
+            Rgb(overdue ? 0xDC2626u : 0xB45309u, 1),
+            overdue,
             true);
         return Ux.Group("order-course-wait-" + g.Course, tb, tb.Text);
     }

@@ -37,8 +37,8 @@ public sealed class ShiftChatView : UserControl
         _session = session;
         _chat = session.Lan.ShiftChat;
         var strings = Strings;
-        var back_ = Ux.IconButton("\uE72B", strings.Back, "work-chat-back", back);
-        var toolbar = Ux.Split(Ux.Row(new UIElement[] { back_, Ux.Title(strings.WorkChatTitle) }), _lanIndicator);
+        var backButton = Ux.IconButton("\uE72B", strings.Back, "work-chat-back", back);
+        var toolbar = Ux.Split(Ux.Row(new UIElement[] { backButton, Ux.Title(strings.WorkChatTitle) }), _lanIndicator);
         toolbar.Margin = new Thickness(8, 8, 12, 8);
 
         _input.TestId("work-chat-input");

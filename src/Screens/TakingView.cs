@@ -327,9 +327,9 @@ public sealed class TakingView : UserControl
         _renderedMenu = menu;
 
         var visible = TakingLogic.VisibleCategories(menu);
-        if (_cachedAt is { } at0)
+        if (_cachedAt is { } cachedAt)
         {
-            var cachedLine = Caption(WorkStrings.TakingMenuFromCache(at0));
+            var cachedLine = Caption(WorkStrings.TakingMenuFromCache(cachedAt));
             var retry = Button(WorkStrings.TakingRetry, "pos-menu-retry", () => _ = LoadMenuAsync());
             retry.Margin = new Thickness(8, 0, 0, 0);
             _cachedHost.Content = Group("pos-menu-cached", Row(cachedLine, retry), cachedLine.Text);
