@@ -180,17 +180,17 @@ public sealed class PaymentView : UserControl
 
         // Totals
         var totals = new StackPanel { Margin = new(0, 16, 0, 0) };
-        if (q is { OrderDiscount: > 0 }) totals.Children.Add(Row2(WorkStrings.BillDiscount, "−" + Money(q.OrderDiscount)));
+        if (q is { OrderDiscount: > 0 }) totals.Children.Add(SumRow(WorkStrings.BillDiscount, "−" + Money(q.OrderDiscount)));
         // Tax — shown whenever the quote charges it; the quote owns both the
         // amount and the label.
-        if (q is { Tax: > 0 }) totals.Children.Add(Row2(q.TaxCaption ?? "Sales tax", Money(q.Tax)));
+        if (q is { Tax: > 0 }) totals.Children.Add(SumRow(q.TaxCaption ?? "Sales tax", Money(q.Tax)));
         // The quote's bill total already includes the tip, so the tip is subtracted here and shown
         // on its own line, e.g. 93.45 − 8.45 = 85.00.
-        totals.Children.Add(Row2(WorkStrings.PosTotal, Money(q is not null ? Round2(q.BillTotal - tip) : _order.TotalAmount)));
-        if (tip > 0) totals.Children.Add(Row2(WorkStrings.PosTip, Money(tip)));
-        if (q is { CashDiscount: > 0 }) totals.Children.Add(Row2("💵 " + WorkStrings.PosCashDiscount + PercentSuffix(_session.Payment.CashDiscountPercent(_order.LocationId)), "−" + Money(q.CashDiscount)));
-        if (q is { Paid: > 0 }) totals.Children.Add(Row2(WorkStrings.BillPaid, "−" + Money(q.Paid)));
-        totals.Children.Add(Row2(WorkStrings.PosGrandTotal, Money(total), bold: true));
+        totals.Children.Add(SumRow(WorkStrings.PosTotal, Money(q is not null ? Round2(q.BillTotal - tip) : _order.TotalAmount)));
+        if (tip > 0) totals.Children.Add(SumRow(WorkStrings.PosTip, Money(tip)));
+        if (q is { CashDiscount: > 0 }) totals.Children.Add(SumRow("💵 " + WorkStrings.PosCashDiscount + PercentSuffix(_session.Payment.CashDiscountPercent(_order.LocationId)), "−" + Money(q.CashDiscount)));
+        if (q is { Paid: > 0 }) totals.Children.Add(SumRow(WorkStrings.BillPaid, "−" + Money(q.Paid)));
+        totals.Children.Add(SumRow(WorkStrings.PosGrandTotal, Money(total), bold: true));
         stack.Children.Add(totals);
 
         // Cash tender / change
@@ -224,7 +224,7 @@ public sealed class PaymentView : UserControl
         if (e.Parent is Panel p) p.Children.Remove(e);
     }
 
-    private static FrameworkElement Row2(string label, string value, bool bold = false)
+    private static FrameworkElement SumRow(string label, string value, bool bold = false)
     {
         var row = Ux.Split(Ux.Text(label, "Garvora.Text.Body", bold: bold), Ux.Text(value, "Garvora.Text.Body", bold: bold));
         row.Margin = new(0, 2, 0, 2);
