@@ -177,21 +177,20 @@ public sealed class BillView : UserControl
         if (bill.Lines.Count == 0) col.Children.Add(Ux.Title(WorkStrings.BillEmptyBill));
         foreach (var line in bill.Lines)
         {
-            // This block holds the quantity rather than the name. It has a fixed width so the
-            // names line up across rows.
-            var name = new TextBlock { Text = QtyFormat.FormatLineQtySuffixed(line.Quantity, line.SoldByWeight), FontWeight = FontWeights.Bold, Width = 72 };
-            name.SetResourceReference(StyleProperty, "Garvora.Text.Title");
+            // The quantity has a fixed width so the names line up across rows.
+            var qty = new TextBlock { Text = QtyFormat.FormatLineQtySuffixed(line.Quantity, line.SoldByWeight), FontWeight = FontWeights.Bold, Width = 72 };
+            qty.SetResourceReference(StyleProperty, "Garvora.Text.Title");
             var middle = Ux.Column(0, Ux.Text(line.Name, "Garvora.Text.Title", wrap: true));
             if (line.Options is { } opts) middle.Children.Add(Ux.Muted(opts));
             if (line.Note is { } note) middle.Children.Add(Ux.Muted("✎ " + note));
             var row = new DockPanel { Margin = new Thickness(0, 0, 0, 10) };
-            DockPanel.SetDock(name, Dock.Left);
+            DockPanel.SetDock(qty, Dock.Left);
             var total = Ux.Text(Money(line.LineTotal), "Garvora.Text.Title", wrap: true);
             total.Margin = new Thickness(12, 0, 0, 0);
             DockPanel.SetDock(total, Dock.Right);
             // The docked children go in before the middle column, because the last child of a
             // DockPanel fills the remaining width.
-            row.Children.Add(name);
+            row.Children.Add(qty);
             row.Children.Add(total);
             row.Children.Add(middle);
             col.Children.Add(Ux.Group("bill-line-" + line.LineId, row, line.Name));

@@ -97,7 +97,7 @@ public sealed class MyShiftView : UserControl
         var needsScan = ui.Gate == ClockGate.NeedsTerminal && proof == null;
         // The clock buttons are enabled only once data is loaded, no action is in flight, the user
         // is not an owner and no scan is outstanding.
-        var hasPeriod = ui.Loaded && ui.Busy is null && !ui.IsOwner && !needsScan;
+        var canClock = ui.Loaded && ui.Busy is null && !ui.IsOwner && !needsScan;
 
         var body = new StackPanel();
 
@@ -162,7 +162,7 @@ public sealed class MyShiftView : UserControl
             }
         }
 
-        body.Children.Add(ClockButtons(ui, hasPeriod));
+        body.Children.Add(ClockButtons(ui, canClock));
 
         if (ui.Error is { } err)
         {
@@ -388,13 +388,13 @@ public static class MyShiftEntry
 
     public static UIElement Reminder(Action open, Action dismissToday)
     {
-        var text = Ux.Button("🕘 " + WorkStrings.MyShiftReminderChip, "home-shift-reminder",
+        var reminder = Ux.Button("🕘 " + WorkStrings.MyShiftReminderChip, "home-shift-reminder",
             onClick: open);
-        text.MinHeight = 48;
+        reminder.MinHeight = 48;
         var dismiss = Ux.Button(WorkStrings.MyShiftReminderDismiss,
             "home-shift-reminder-dismiss", onClick: dismissToday);
         dismiss.MinHeight = 48;
-        var row = Ux.Split(text, dismiss);
+        var row = Ux.Split(reminder, dismiss);
         row.Margin = new Thickness(12, 4, 12, 4);
         return row;
     }

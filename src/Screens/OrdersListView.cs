@@ -203,8 +203,8 @@ public sealed class OrdersListView : UserControl
 
     UIElement OrderCard(OrdersUi ui, OrderSummary o, long now)
     {
-        string ep = Blank(o.Status);
-        uint color = OrderDisplay.StatusColor(ep);
+        string status = Blank(o.Status);
+        uint color = OrderDisplay.StatusColor(status);
         bool ackOrder = ui.HighlightedOrders.Contains(o.OrderId);
         bool ackCall = ui.AcknowledgedWaiterCalls.Contains(o.OrderId);
         LocationInfo? location = ui.Locations.FirstOrDefault(l => l.Id == o.LocationId);
@@ -215,7 +215,7 @@ public sealed class OrdersListView : UserControl
         bool showBell = OrderDisplay.IsWaiterCallValid(now, o) && !ackCall || ackCall && o.WaiterCallActive;
 
         var header = new DockPanel();
-        var pill = Ux.Pill(OrderDisplay.StatusLabel(M.Strings, ep, o.OrderType), color, null);
+        var pill = Ux.Pill(OrderDisplay.StatusLabel(M.Strings, status, o.OrderType), color, null);
         DockPanel.SetDock(pill, Dock.Right);
         header.Children.Add(pill);
         var headerLeft = Ux.Row(new UIElement[] { Ux.Text($"{OrdersStrings.OrderNumber}{o.OrderNumber}", "Garvora.Text.Title", null, true, false) });

@@ -30,7 +30,7 @@ public static class TransferDialog
         TransferCandidate? picked = null;
         // Declared before the cards so their click handlers can close it. It is assigned below,
         // before the dialog is shown.
-        GarvoraDialog? pick = null;
+        GarvoraDialog? picker = null;
 
         var body = new StackPanel { MinWidth = 420 };
         body.Children.Add(Ux.Muted(WorkStrings.BillTransferFrom(from)));
@@ -51,7 +51,7 @@ public static class TransferDialog
             {
                 var card = Ux.CardButton(
                     Ux.Text(c.Name, "Garvora.Text.Title", null, false, true), "transfer-table-" + c.CodeId, c.Name,
-                    () => { picked = c; pick?.RequestClose(true); }, flex: 1);
+                    () => { picked = c; picker?.RequestClose(true); }, flex: 1);
                 card.Margin = new Thickness(0, 0, 0, 6);
                 body.Children.Add(card);
             }
@@ -71,7 +71,7 @@ public static class TransferDialog
             }
         }
 
-        pick = new GarvoraDialog
+        picker = new GarvoraDialog
         {
             Title = WorkStrings.BillTransferTitle(order.OrderNumber),
             Content = new ScrollViewer { Content = body, MaxHeight = 520,
@@ -81,7 +81,7 @@ public static class TransferDialog
             SecondaryTestId = "transfer-cancel",
             PrimaryTestId = "transfer-cancel"
         };
-        await GarvoraDialogs.ShowAsync(anchor, pick);
+        await GarvoraDialogs.ShowAsync(anchor, picker);
         // Leaving the picker without choosing a card leaves picked null, so nothing is
         // transferred.
         if (picked is not { } target) return;
