@@ -1263,10 +1263,9 @@ public sealed class OrderDetailView : UserControl
             var canAcceptAnything = _session.Incoming is null ||
                                     acceptance is { CanAccept: true };
             var grid = new EqualColumns();
-            void Two(FrameworkElement e) => grid.Add(e);
             if (canRejectOrder && _host.OnReject is { } reject)
             {
-                Two(Button(
+                grid.Add(Button(
                     OrdersStrings.RejectOrder,
                     "order-reject",
                     () => reject(o),
@@ -1276,7 +1275,7 @@ public sealed class OrderDetailView : UserControl
 
             if (canAcceptAnything && _host.OnAccept is { } accept)
             {
-                Two(Button(
+                grid.Add(Button(
                     OrdersStrings.AcceptOrder,
                     "order-accept",
                     () => accept(o),

@@ -30,12 +30,11 @@ public static class ScheduleTimeDialog
 
         foreach (var (min, at) in Coursing.ScheduleQuickPicks(nowMs))
         {
-            var n = min; var t = at;
             var button = Ux.Button(
-                OrdersStrings.ScheduleInMinutes(n) + " · " + Coursing.ScheduleClock(t, nowMs),
-                $"{testPrefix}-in-{n}", () =>
+                OrdersStrings.ScheduleInMinutes(min) + " · " + Coursing.ScheduleClock(at, nowMs),
+                $"{testPrefix}-in-{min}", () =>
                 {
-                    result = (true, t);
+                    result = (true, at);
                     dialog?.RequestClose(true);
                 });
             button.HorizontalAlignment = HorizontalAlignment.Stretch;

@@ -188,10 +188,9 @@ public static class WorkAggregatorBlock
             // as selected.
             foreach ((string id, string text) in t.RejectPresets())
             {
-                string tx = text;
                 // Setting box.Text raises TextChanged, which runs Refresh again and rebuilds these
                 // chips.
-                chips.Children.Add(ChipGap(Ux.Chip(text, box.Text.Trim() == text, "order-agg-reject-preset-" + id, () => box.Text = tx)));
+                chips.Children.Add(ChipGap(Ux.Chip(text, box.Text.Trim() == text, "order-agg-reject-preset-" + id, () => box.Text = text)));
             }
         }
 
