@@ -48,7 +48,7 @@ public static class IncomingViews
         chip.Margin = new Thickness(0);
         chip.FontWeight = FontWeights.SemiBold;
         // When off, an empty placeholder stands where the pulsing dot would be.
-        var dot = on ? (UIElement)PulseDot() : new Border { Width = 12 };
+        var dot = on ? PulseDot() : new Border { Width = 12 };
         var main = Ux.Row([dot, Ux.Column(2, chip, hint)]);
         main.VerticalAlignment = VerticalAlignment.Center;
         // the count of waiting orders opens the full list behind this bar

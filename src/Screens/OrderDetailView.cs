@@ -293,7 +293,7 @@ public sealed class OrderDetailView : UserControl
         if ((_host.ServeFlow || canTake) && (!string.IsNullOrWhiteSpace(waiter) || canTake))
         {
             var who = string.IsNullOrWhiteSpace(waiter)
-                ? (UIElement)new TextBlock()
+                ? new TextBlock()
                 : Ux.Muted(OrdersStrings.OrderWaiterLabel(waiter));
             // The take button needs a signed-in user, whose sub and name go with the takeover.
             // Without one the slot stays empty.

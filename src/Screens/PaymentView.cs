@@ -156,7 +156,7 @@ public sealed class PaymentView : UserControl
         // Method chips
         stack.Children.Add(Ux.Section(WorkStrings.PosPaymentMethod));
         stack.Children.Add(Ux.Wrap([.. new[] { "cash", "card", "online" }
-            .Select(m => (UIElement)Ux.Chip(MethodLabel(m), _method == m, null, () => { _method = m; Render(); }))]));
+            .Select(m => Ux.Chip(MethodLabel(m), _method == m, null, () => { _method = m; Render(); }))]));
 
         // Tip chips
         stack.Children.Add(Ux.Section(WorkStrings.PosTip));
