@@ -23,7 +23,7 @@ public static class AttentionViews
         if (n <= 0) return null;
         var b = Ux.Button($"🔔 {WorkStrings.AttentionTitle} · {n}", "attention-bar",
             onClick, ButtonKind.Normal, passThrough: true);
-        b.MinHeight = 48;
+        b.MinHeight = Ux.Touch;
         b.HorizontalAlignment = HorizontalAlignment.Stretch;
         b.HorizontalContentAlignment = HorizontalAlignment.Left;
         b.Background = Ux.Rgb(0xDC2626, 0.12);
@@ -91,7 +91,7 @@ public static class AttentionViews
                 {
                     var going = Ux.Button(WorkStrings.AttentionGoing, "attention-going-" + it.OrderId,
                         () => a.Going(it.OrderId), ButtonKind.Primary, passThrough: true);
-                    going.MinHeight = 48; going.Margin = new Thickness(0, 0, 8, 0);
+                    going.MinHeight = Ux.Touch; going.Margin = new Thickness(0, 0, 8, 0);
                     acts.Children.Add(going);
                 }
                 // Χειροκίνητο σερβίρισμα (το blind SERVED δεν επιτρέπεται — Αρχή ΙΗ).
@@ -100,13 +100,13 @@ public static class AttentionViews
                     var serve = Ux.Button(OrdersStrings.ServeAllReady(it.ReadyCount),
                         "attention-serve-" + it.OrderId,
                         () => _ = ServeThenOpenAsync(it.OrderId), ButtonKind.Primary, passThrough: true);
-                    serve.MinHeight = 48; serve.Margin = new Thickness(0, 0, 8, 0);
+                    serve.MinHeight = Ux.Touch; serve.Margin = new Thickness(0, 0, 8, 0);
                     acts.Children.Add(serve);
                 }
                 var openButton = Ux.Button(WorkStrings.AttentionOpen, "attention-open-" + it.OrderId,
                     () => { dialog?.RequestClose(false); open(it.OrderId); },
                     ButtonKind.Normal, passThrough: true);
-                openButton.MinHeight = 48;
+                openButton.MinHeight = Ux.Touch;
                 acts.Children.Add(openButton);
 
                 var row = Ux.Split(info, acts);

@@ -344,7 +344,7 @@ public sealed class BillView : UserControl
         // This button is rebuilt on every call, so its label and enabled state follow _printing
         // and whether the bill has loaded.
         var print = Ux.Button(_printing ? WorkStrings.BillPrinting : WorkStrings.BillPrintAction, "bill-print", () => Print(), enabled: hasBill && !_printing);
-        print.MinHeight = 48;
+        print.MinHeight = Ux.Touch;
         print.ToolTip = "Ctrl+P";
         _actions.Children.Add(print);
         if (_file is { } file)
@@ -356,7 +356,7 @@ public sealed class BillView : UserControl
                 // The click action is empty here because the real handler, added below, opens the
                 // context menu under the button.
                 var langButton = Ux.Button("🌐 " + WorkStrings.BillPrintLangAction, "bill-print-lang", () => { }, enabled: hasBill && !_printing);
-                langButton.MinHeight = 48;
+                langButton.MinHeight = Ux.Touch;
                 langButton.Margin = new Thickness(8, 0, 0, 0);
                 var menu = new ContextMenu();
                 menu.TestId("bill-print-lang-dialog");
@@ -386,7 +386,7 @@ public sealed class BillView : UserControl
             // showing.
             var qr = Ux.Button(_showQr ? WorkStrings.BillBillTitle : WorkStrings.BillQrAction, "bill-qr-toggle",
                 () => { _showQr = !_showQr; Render(); RenderActions(); }, enabled: hasBill);
-            qr.MinHeight = 48;
+            qr.MinHeight = Ux.Touch;
             qr.Margin = new Thickness(8, 0, 0, 0);
             _actions.Children.Add(qr);
         }
@@ -395,7 +395,7 @@ public sealed class BillView : UserControl
         if (_onPay != null && _bill?.FullyPaid != true)
         {
             var pay = Ux.Button(WorkStrings.BillPayAction, "bill-pay", _onPay, ButtonKind.Primary, hasBill);
-            pay.MinHeight = 48;
+            pay.MinHeight = Ux.Touch;
             pay.Margin = new Thickness(8, 0, 0, 0);
             _actions.Children.Add(pay);
         }

@@ -156,7 +156,7 @@ public sealed class MyShiftView : UserControl
                 var scan = Ux.Button(WorkStrings.MyShiftActionScanQr,
                     "my-shift-scan-terminal",
                     onClick: () => _ = ScanTerminalAsync());
-                scan.MinHeight = 48;
+                scan.MinHeight = Ux.Touch;
                 scan.HorizontalAlignment = HorizontalAlignment.Stretch;
                 body.Children.Add(scan);
             }
@@ -390,10 +390,10 @@ public static class MyShiftEntry
     {
         var reminder = Ux.Button("🕘 " + WorkStrings.MyShiftReminderChip, "home-shift-reminder",
             onClick: open);
-        reminder.MinHeight = 48;
+        reminder.MinHeight = Ux.Touch;
         var dismiss = Ux.Button(WorkStrings.MyShiftReminderDismiss,
             "home-shift-reminder-dismiss", onClick: dismissToday);
-        dismiss.MinHeight = 48;
+        dismiss.MinHeight = Ux.Touch;
         var row = Ux.Split(reminder, dismiss);
         row.Margin = new Thickness(12, 4, 12, 4);
         return row;

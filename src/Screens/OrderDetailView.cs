@@ -580,7 +580,7 @@ public sealed class OrderDetailView : UserControl
         // The pinned bar's buttons get a finger-friendly 48 px height.
         foreach (var child in grid.Panel.Children)
         {
-            if (child is Button b) b.MinHeight = 48;
+            if (child is Button b) b.MinHeight = Ux.Touch;
         }
 
         return new Border
@@ -1106,7 +1106,7 @@ public sealed class OrderDetailView : UserControl
             var stepBack = new MenuItem
             {
                 Header = OrdersStrings.StepBackAction,
-                MinHeight = 48
+                MinHeight = Ux.Touch
             };
             stepBack.TestId("item-step-back");
             stepBack.Click += (_, _) => _ = M.ChangeItemStatusAsync(live, item.LineId, back);
@@ -1214,8 +1214,8 @@ public sealed class OrderDetailView : UserControl
         var b = new Button
         {
             Content = new GarvoraIcon { Glyph = glyph },
-            Width = 48,
-            Height = 48,
+            Width = Ux.Touch,
+            Height = Ux.Touch,
             Margin = new Thickness(0, 0, 6, 0),
             IsEnabled = enabled,
             Background = active ? Ux.Argb(color, .2) : Ux.Rgb(0x6B7280, .08),

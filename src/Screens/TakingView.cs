@@ -523,7 +523,7 @@ public sealed class TakingView : UserControl
             var discard = Button(WorkStrings.TakingDraftDeleteAction, "pos-draft-delete",
                 () => { _ = DiscardAsync(); }, ButtonKind.Danger, true);
             discard.HorizontalAlignment = HorizontalAlignment.Stretch;
-            discard.MinHeight = 48; discard.Margin = new Thickness(0, 6, 0, 0);
+            discard.MinHeight = Ux.Touch; discard.Margin = new Thickness(0, 6, 0, 0);
             panel.Children.Add(discard);
         }
         _ticketHost.Content = new ScrollViewer { Content = panel, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
@@ -784,7 +784,7 @@ public sealed class TakingView : UserControl
         clear.Visibility = _search.Text.Length == 0 ? Visibility.Collapsed : Visibility.Visible;
         _search.TextChanged += (_, _) => clear.Visibility = _search.Text.Length == 0 ? Visibility.Collapsed : Visibility.Visible;
         // Keep the text clear of the button.
-        _search.Padding = new Thickness(_search.Padding.Left, _search.Padding.Top, _search.Padding.Right + 48, _search.Padding.Bottom);
+        _search.Padding = new Thickness(_search.Padding.Left, _search.Padding.Top, _search.Padding.Right + Ux.Touch, _search.Padding.Bottom);
         var box = new Grid();
         box.Children.Add(_search);
         box.Children.Add(clear);
