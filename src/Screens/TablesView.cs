@@ -276,7 +276,7 @@ public sealed class TablesView : UserControl
         {
             body.Children.Add(Ux.Pill(
                 OrdersStrings.CourseWaitBadge(hold.Course, hold.Minutes),
-                hold.Overdue ? 0xFFDC2626u : 0xFFB45309u,
+                hold.Overdue ? CallRed : ReadyAmber,
                 "table-hold-" + t.CodeId));
         }
 
