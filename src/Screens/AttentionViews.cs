@@ -11,7 +11,7 @@ using WeldeFen.Strings;
 namespace WeldeFen.Screens;
 
 /// <summary>
-/// Views προσοχής: pass-through bar, modal λίστα, dismissible banner (SRV-35).
+/// Views προσοχής: pass-through bar, modal λίστα, dismissible banner.
 /// </summary>
 public static class AttentionViews
 {
@@ -49,7 +49,7 @@ public static class AttentionViews
         _ => null
     };
 
-    /// <summary>Checkpoint banner-serve (SV-09): ίδιο ασφαλές μονοπάτι με το sheet· fail → ανοίγει την παραγγελία.</summary>
+    /// <summary>Checkpoint banner-serve: ίδιο ασφαλές μονοπάτι με το sheet· fail → ανοίγει την παραγγελία.</summary>
     private static async Task BannerServeAsync(WorkAttention a, string orderId, Action<string> open)
     {
         // Only a failed or refused serve falls through. The banner is dismissed and the order
@@ -117,7 +117,7 @@ public static class AttentionViews
                 // serve leaves the sheet open for the next render to update.
                 async Task ServeThenOpenAsync(string id)
                 {
-                    // Checkpoint sheet-serve (SV-09): αποτυχία/refusal → ανοίγει την παραγγελία.
+                    // Checkpoint sheet-serve: αποτυχία/refusal → ανοίγει την παραγγελία.
                     if (await a.ServeReadyAsync(id)) return;
                     dialog?.RequestClose(false);
                     open(id);
@@ -188,7 +188,7 @@ public static class AttentionViews
         }
         else if (b.Kind is AttentionKind.ReadyToServe or AttentionKind.ReadyCollapsed)
         {
-            // Checkpoint banner-serve (SV-09)· mismatch → ανοίγει.
+            // Checkpoint banner-serve· mismatch → ανοίγει.
             actions.Children.Add(Sized(Ux.Button(WorkStrings.FloorServedAction, "attention-banner-serve",
                 () => _ = BannerServeAsync(a, b.OrderId, open), ButtonKind.Primary, passThrough: true)));
         }

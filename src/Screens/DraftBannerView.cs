@@ -8,7 +8,7 @@ using System.Windows.Controls;
 
 namespace WeldeFen.Screens;
 
-/// <summary>Κάρτα «Συνέχισε το πρόχειρο» — το ίδιο ασφαλές μοτίβο με <see cref="AttentionViews"/> (331 Α2).</summary>
+/// <summary>Κάρτα «Συνέχισε το πρόχειρο» — το ίδιο ασφαλές μοτίβο με <see cref="AttentionViews"/>.</summary>
 public static class DraftBannerView
 {
     /// <summary>Αριθμητικό όνομα τραπεζιού → μορφοποιημένη ετικέτα τραπεζιού· αλλιώς το όνομα ως έχει.</summary>
