@@ -13,7 +13,7 @@ using WeldeFen.Ui;
 namespace WeldeFen.Voice;
 
 /// <summary>
-/// The work app's voice settings panel (U6). Switches are plain CheckBoxes;
+/// The work app's voice settings panel. Switches are plain CheckBoxes;
 /// key capture hooks the hosting window and binds the next bindable key pressed —
 /// every listed action gets its own "press a key" control, no nested dialog.
 /// </summary>
