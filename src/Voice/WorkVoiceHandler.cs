@@ -17,8 +17,8 @@ namespace WeldeFen.Voice;
 /// </summary>
 public sealed class WorkVoiceHandler : IVoiceActionHandler
 {
-    private WorkVoice rz;
-    public WorkVoiceHandler(WorkVoice voice) { rz = voice; }
+    private WorkVoice _voice;
+    public WorkVoiceHandler(WorkVoice voice) { _voice = voice; }
 
     public async Task<VoiceOutcome> HandleAsync(VoiceCommand command, CancellationToken ct = default)
     {
@@ -32,9 +32,9 @@ public sealed class WorkVoiceHandler : IVoiceActionHandler
             // Listing ready tables is answered before any order is resolved, so it works with no
             // order open or spoken.
             case "list_ready":
-                return rz.Announcements.ListReady();
+                return _voice.Announcements.ListReady();
         }
-        OrdersMonitorController m = rz.M;
+        OrdersMonitorController m = _voice.M;
         string openId = m.Detail.Order?.OrderId;
         // Null when the detail pane shows no order, or its order is no longer in the monitor's
         // list.
@@ -51,7 +51,7 @@ public sealed class WorkVoiceHandler : IVoiceActionHandler
             case "call_bill":
             case "mark_paid":
             {
-                WorkShell shell = rz.Shell;
+                WorkShell shell = _voice.Shell;
                 if (shell == null) return VoiceOutcome.NotSupportedHere;
                 shell.OpenOrder(o);
                 return new VoiceOutcome.Navigated(null);
@@ -102,11 +102,11 @@ public sealed class WorkVoiceHandler : IVoiceActionHandler
     }
 
     private Task<OrderFile> DetailsAsync(OrderSummary o, CancellationToken ct) =>
-        rz.Work.Orders.FetchOrderDetailsAsync(rz.M.OrderFolder(o.LocationId), o.OrderId, ct);
+        _voice.Work.Orders.FetchOrderDetailsAsync(_voice.M.OrderFolder(o.LocationId), o.OrderId, ct);
 
     /// <summary>The menu name override first, else the order's own snapshot.</summary>
     private string DisplayName(OrderItem item) =>
-        rz.M.Orders.MenuNames.ShownItemName(item.ItemId, item.ItemName) ?? WorkStrings.OrderItems;
+        _voice.M.Orders.MenuNames.ShownItemName(item.ItemId, item.ItemName) ?? WorkStrings.OrderItems;
 
     private async Task<VoiceOutcome> AddItemAsync(OrderSummary order, string itemId, string itemName,
         int qty, CancellationToken ct)
@@ -117,11 +117,11 @@ public sealed class WorkVoiceHandler : IVoiceActionHandler
         if (string.IsNullOrWhiteSpace(itemId) && query.Length == 0)
             return new VoiceOutcome.Failed(WorkStrings.VoiceItemNotFound(""));
         // Fails only when this order's location is unknown and no locations are loaded at all.
-        if (rz.Work.Location(order.LocationId) == null && rz.M.Orders.Locations.Count == 0)
-            return new VoiceOutcome.Failed(rz.Work.NoLocationText(WorkStrings.ErrorNoLocation));
+        if (_voice.Work.Location(order.LocationId) == null && _voice.M.Orders.Locations.Count == 0)
+            return new VoiceOutcome.Failed(_voice.Work.NoLocationText(WorkStrings.ErrorNoLocation));
         // A cached menu is used first, and it is fetched only on a miss. A menu that is still
         // missing is reported as not found rather than as a failure.
-        CdnMenu menu = rz.Work.PeekMenu(order.LocationId) ?? await rz.Work.FetchMenuAsync(order.LocationId);
+        CdnMenu menu = _voice.Work.PeekMenu(order.LocationId) ?? await _voice.Work.FetchMenuAsync(order.LocationId);
         if (menu == null)
             return new VoiceOutcome.Ok(WorkStrings.VoiceItemNotFound(query));
         CdnMenuItem item;
@@ -145,8 +145,8 @@ public sealed class WorkVoiceHandler : IVoiceActionHandler
         // The ticket-taking logic builds the line from an empty ticket, and its first line is the
         // one appended.
         TicketLine line = TakingLogic.Add(Array.Empty<TicketLine>(), item, null, n).First();
-        var r = await rz.M.Actions.AppendItemJsonAsync(
-            rz.M.OrderFolder(order.LocationId), order.OrderId, line.ToOrderItemJson(), ct);
+        var r = await _voice.M.Actions.AppendItemJsonAsync(
+            _voice.M.OrderFolder(order.LocationId), order.OrderId, line.ToOrderItemJson(), ct);
         if (!r.Success) return new VoiceOutcome.Failed(WorkStrings.FlashActionFailed);
         RefreshSoon();
         return new VoiceOutcome.Ok(n > 1 ? WorkStrings.VoiceAddedQty(n, item.Name) : WorkStrings.VoiceAdded(item.Name));
@@ -193,10 +193,10 @@ public sealed class WorkVoiceHandler : IVoiceActionHandler
         OrderItem line = d.Items.FirstOrDefault(i => DisplayName(i).ToLowerInvariant().Contains(q, StringComparison.Ordinal));
         if (line == null)
             return new VoiceOutcome.Ok(WorkStrings.VoiceItemNotFound(query));
-        var r = await rz.M.Actions.RemoveItemAsync(rz.M.OrderFolder(order.LocationId), order.OrderId, line.LineId, null, ct);
+        var r = await _voice.M.Actions.RemoveItemAsync(_voice.M.OrderFolder(order.LocationId), order.OrderId, line.LineId, null, ct);
         if (!r.Success) return new VoiceOutcome.Failed(WorkStrings.FlashActionFailed);
         // The removed line also loses its pending ready reminder, so it is not nudged about later.
-        rz.Announcements.OnItemCleared(order.OrderId, line.LineId);
+        _voice.Announcements.OnItemCleared(order.OrderId, line.LineId);
         RefreshSoon();
         return new VoiceOutcome.Ok(WorkStrings.VoiceRemoved(DisplayName(line)));
     }
@@ -215,7 +215,7 @@ public sealed class WorkVoiceHandler : IVoiceActionHandler
             return new VoiceOutcome.Ok(WorkStrings.VoiceItemNotFound(itemName ?? ""));
         // Lines are changed one at a time, each call awaited before the next.
         foreach (OrderItem it in toGo)
-            await rz.M.ChangeItemStatusAsync(order, it.LineId, "ready");
+            await _voice.M.ChangeItemStatusAsync(order, it.LineId, "ready");
         return new VoiceOutcome.Ok(WorkStrings.VoiceMarkedReady);
     }
 
@@ -228,12 +228,12 @@ public sealed class WorkVoiceHandler : IVoiceActionHandler
         string items = string.Join(", ", d.Items.Select(i =>
             QtyFormat.FormatLineQtySuffixed(i.Quantity, i.SoldByWeight.GetValueOrDefault()) + " " + DisplayName(i)));
         return new VoiceOutcome.Ok(WorkStrings.VoiceReadOrder(
-            rz.TableLabel(order.QrCodeName, order.QrCode, order.OrderNumber), items));
+            _voice.TableLabel(order.QrCodeName, order.QrCode, order.OrderNumber), items));
     }
 
     /// <summary>A short delayed refresh picks up our own action.</summary>
     private void RefreshSoon() =>
-        Task.Run(async () => { await Task.Delay(2000); await rz.M.RefreshAsync(); });
+        Task.Run(async () => { await Task.Delay(2000); await _voice.M.RefreshAsync(); });
 
     /// <summary>
     /// Lines already ready, or past it, or closed are skipped by mark_ready.
