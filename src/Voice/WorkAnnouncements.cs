@@ -45,8 +45,8 @@ public sealed class WorkAnnouncements
     internal WorkAnnouncements(WorkVoice voice)
     {
         _voice = voice;
-        voice.M.OrderAlertRaised += a => voice.RunOnUi(() => OnOrderAlert(a));
-        voice.M.ItemEventRaised += e => voice.RunOnUi(() => OnItemEvent(e));
+        voice.Monitor.OrderAlertRaised += a => voice.RunOnUi(() => OnOrderAlert(a));
+        voice.Monitor.ItemEventRaised += e => voice.RunOnUi(() => OnItemEvent(e));
         _tick.Tick += (_, _) => Nudge();
         _tick.Start();
     }
@@ -54,7 +54,7 @@ public sealed class WorkAnnouncements
     /// <summary>Mine = my sub or my tables' codes. An event without a waiter is heard by everyone.</summary>
     private bool IsMine(string waiterSub, string qrCode)
     {
-        OrdersUi o = _voice.M.Orders;
+        OrdersUi o = _voice.Monitor.Orders;
         // An empty waiter sub means nobody is assigned, so the event is announced to everyone.
         return string.IsNullOrEmpty(waiterSub) || waiterSub == o.MySub || (qrCode != null && o.MyTableCodeIds.Contains(qrCode));
     }
@@ -74,7 +74,7 @@ public sealed class WorkAnnouncements
         {
             Speak(a.Reason != null
                 ? WorkStrings.AnnounceWaiterCallReason(table,
-                    WaiterCalls.ReasonLabel(a.Reason, _voice.M.Strings))
+                    WaiterCalls.ReasonLabel(a.Reason, _voice.Monitor.Strings))
                 : WorkStrings.AnnounceWaiterCall(table));
         }
     }
@@ -87,7 +87,7 @@ public sealed class WorkAnnouncements
         // is not re-announced unless the key has been evicted.
         if (ev.WorkflowStatus != "ready") { _readyItems.Remove(ev.OrderId + ":" + ev.LineId); OnItemCleared(ev.OrderId, ev.LineId); return; }
         if (!IsMine(ev.WaiterSub, ev.QrCode)) return;
-        string item = _voice.M.Orders.MenuNames.ShownItemName(ev.ItemId, ev.ItemName) ?? WorkStrings.OrderItems;
+        string item = _voice.Monitor.Orders.MenuNames.ShownItemName(ev.ItemId, ev.ItemName) ?? WorkStrings.OrderItems;
         string table = _voice.TableLabel(ev.QrCodeName, ev.QrCode, ev.OrderNumber);
         // Recorded for ListReady even when this line was already announced.
         _readyItems[ev.OrderId + ":" + ev.LineId] = (ev.OrderId, table, item);
@@ -100,7 +100,7 @@ public sealed class WorkAnnouncements
     /// <summary>The tables that hold ready dishes, for orders still open.</summary>
     public VoiceOutcome ListReady()
     {
-        HashSet<string> open = _voice.M.Orders.Orders
+        HashSet<string> open = _voice.Monitor.Orders.Orders
             .Where(o => !OrderStatuses.Closed.Contains(string.IsNullOrWhiteSpace(o.Status) ? "new" : o.Status))
             .Select(o => o.OrderId).ToHashSet(StringComparer.Ordinal);
         // Lines of orders that are closed, or no longer listed, are dropped here.

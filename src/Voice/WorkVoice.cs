@@ -63,7 +63,7 @@ public sealed class WorkVoice
     public WorkAnnouncements Announcements { get; }
     internal WorkSession Work => _session;
     internal WorkShell? Shell => _shell;
-    internal OrdersMonitorController M => _session.Monitor;
+    internal OrdersMonitorController Monitor => _session.Monitor;
 
     /// <summary>The assistant button around the shell's body; it comes alive when the view is loaded, and the hotkeys with it.</summary>
     public UIElement Attach(WorkShell shell, UIElement body, Window window)

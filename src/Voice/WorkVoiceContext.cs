@@ -25,13 +25,13 @@ public sealed class WorkVoiceContext(WorkVoice? voice = null) : IVoiceContextPro
 
     /// <summary>The open order's location wins over the filter, then the first known location.</summary>
     public string? LocationId() =>
-        _voice?.M.Detail.Order?.LocationId ?? _voice?.M.Orders.LocationFilter ?? _voice?.M.Orders.Locations.FirstOrDefault()?.Id;
+        _voice?.Monitor.Detail.Order?.LocationId ?? _voice?.Monitor.Orders.LocationFilter ?? _voice?.Monitor.Orders.Locations.FirstOrDefault()?.Id;
 
     public VoiceOpenEntity? OpenEntity() =>
-        _voice?.M.Detail.Order?.OrderId is { Length: > 0 } id ? new VoiceOpenEntity { Kind = "order", Id = id } : null;
+        _voice?.Monitor.Detail.Order?.OrderId is { Length: > 0 } id ? new VoiceOpenEntity { Kind = "order", Id = id } : null;
 
     public IReadOnlyList<WindowContextEntry>? Windows() =>
-        _voice?.M.Detail.Order?.OrderId is { Length: > 0 } id
+        _voice?.Monitor.Detail.Order?.OrderId is { Length: > 0 } id
             ? [new() { Key = "order-detail", Id = id }]
             : null;
 

@@ -34,7 +34,7 @@ public sealed class WorkVoiceHandler : IVoiceActionHandler
             case "list_ready":
                 return _voice.Announcements.ListReady();
         }
-        OrdersMonitorController m = _voice.M;
+        OrdersMonitorController m = _voice.Monitor;
         string openId = m.Detail.Order?.OrderId;
         // Null when the detail pane shows no order, or its order is no longer in the monitor's
         // list.
@@ -102,11 +102,11 @@ public sealed class WorkVoiceHandler : IVoiceActionHandler
     }
 
     private Task<OrderFile> DetailsAsync(OrderSummary o, CancellationToken ct) =>
-        _voice.Work.Orders.FetchOrderDetailsAsync(_voice.M.OrderFolder(o.LocationId), o.OrderId, ct);
+        _voice.Work.Orders.FetchOrderDetailsAsync(_voice.Monitor.OrderFolder(o.LocationId), o.OrderId, ct);
 
     /// <summary>The menu name override first, else the order's own snapshot.</summary>
     private string DisplayName(OrderItem item) =>
-        _voice.M.Orders.MenuNames.ShownItemName(item.ItemId, item.ItemName) ?? WorkStrings.OrderItems;
+        _voice.Monitor.Orders.MenuNames.ShownItemName(item.ItemId, item.ItemName) ?? WorkStrings.OrderItems;
 
     private async Task<VoiceOutcome> AddItemAsync(OrderSummary order, string itemId, string itemName,
         int qty, CancellationToken ct)
@@ -117,7 +117,7 @@ public sealed class WorkVoiceHandler : IVoiceActionHandler
         if (string.IsNullOrWhiteSpace(itemId) && query.Length == 0)
             return new VoiceOutcome.Failed(WorkStrings.VoiceItemNotFound(""));
         // Fails only when this order's location is unknown and no locations are loaded at all.
-        if (_voice.Work.Location(order.LocationId) == null && _voice.M.Orders.Locations.Count == 0)
+        if (_voice.Work.Location(order.LocationId) == null && _voice.Monitor.Orders.Locations.Count == 0)
             return new VoiceOutcome.Failed(_voice.Work.NoLocationText(WorkStrings.ErrorNoLocation));
         // A cached menu is used first, and it is fetched only on a miss. A menu that is still
         // missing is reported as not found rather than as a failure.
@@ -145,8 +145,8 @@ public sealed class WorkVoiceHandler : IVoiceActionHandler
         // The ticket-taking logic builds the line from an empty ticket, and its first line is the
         // one appended.
         TicketLine line = TakingLogic.Add(Array.Empty<TicketLine>(), item, null, n).First();
-        var r = await _voice.M.Actions.AppendItemJsonAsync(
-            _voice.M.OrderFolder(order.LocationId), order.OrderId, line.ToOrderItemJson(), ct);
+        var r = await _voice.Monitor.Actions.AppendItemJsonAsync(
+            _voice.Monitor.OrderFolder(order.LocationId), order.OrderId, line.ToOrderItemJson(), ct);
         if (!r.Success) return new VoiceOutcome.Failed(WorkStrings.FlashActionFailed);
         RefreshSoon();
         return new VoiceOutcome.Ok(n > 1 ? WorkStrings.VoiceAddedQty(n, item.Name) : WorkStrings.VoiceAdded(item.Name));
@@ -193,7 +193,7 @@ public sealed class WorkVoiceHandler : IVoiceActionHandler
         OrderItem line = d.Items.FirstOrDefault(i => DisplayName(i).ToLowerInvariant().Contains(q, StringComparison.Ordinal));
         if (line == null)
             return new VoiceOutcome.Ok(WorkStrings.VoiceItemNotFound(query));
-        var r = await _voice.M.Actions.RemoveItemAsync(_voice.M.OrderFolder(order.LocationId), order.OrderId, line.LineId, null, ct);
+        var r = await _voice.Monitor.Actions.RemoveItemAsync(_voice.Monitor.OrderFolder(order.LocationId), order.OrderId, line.LineId, null, ct);
         if (!r.Success) return new VoiceOutcome.Failed(WorkStrings.FlashActionFailed);
         // The removed line also loses its pending ready reminder, so it is not nudged about later.
         _voice.Announcements.OnItemCleared(order.OrderId, line.LineId);
@@ -215,7 +215,7 @@ public sealed class WorkVoiceHandler : IVoiceActionHandler
             return new VoiceOutcome.Ok(WorkStrings.VoiceItemNotFound(itemName ?? ""));
         // Lines are changed one at a time, each call awaited before the next.
         foreach (OrderItem it in toGo)
-            await _voice.M.ChangeItemStatusAsync(order, it.LineId, "ready");
+            await _voice.Monitor.ChangeItemStatusAsync(order, it.LineId, "ready");
         return new VoiceOutcome.Ok(WorkStrings.VoiceMarkedReady);
     }
 
@@ -233,7 +233,7 @@ public sealed class WorkVoiceHandler : IVoiceActionHandler
 
     /// <summary>A short delayed refresh picks up our own action.</summary>
     private void RefreshSoon() =>
-        Task.Run(async () => { await Task.Delay(2000); await _voice.M.RefreshAsync(); });
+        Task.Run(async () => { await Task.Delay(2000); await _voice.Monitor.RefreshAsync(); });
 
     /// <summary>
     /// Lines already ready, or past it, or closed are skipped by mark_ready.
