@@ -39,7 +39,7 @@ public sealed class WorkVoice
     public static WorkVoice For(WorkSession session, ICoreLog? log = null) =>
         PerSession.GetValue(session, s => new WorkVoice(s, LoadPrefs(), log ?? s.Log));
 
-    public static WorkVoicePrefs LoadPrefs() => new(Path.Combine(WindowsAppPaths.For("Work").Root, "work-voice.json"));
+    public static WorkVoicePrefs LoadPrefs() => new(Path.Combine(WindowsAppPaths.For("Work").Root, WorkVoicePrefs.FileName));
 
     private WorkVoice(WorkSession session, WorkVoicePrefs prefs, ICoreLog log)
     {
