@@ -1,6 +1,6 @@
-// Stand-in for Garvora.Sync's runtime: the device's sync pipeline (see stubs-guide.md). Working
-// replacement: commands are journaled to a local file (CommandJournal) and the engine hands them to
-// the transports registered for their routes, which apply them to the local point's store.
+// Stand-in for Garvora.Sync's runtime: the device's sync pipeline. Working replacement: commands
+// are journaled to a local file (CommandJournal) and the engine hands them to the transports
+// registered for their routes, which apply them to the local point's store.
 using System.Text.Json.Nodes;
 using Garvora.Auth.Session;
 using Garvora.Core.Config;
