@@ -58,18 +58,18 @@ public static class BillBuilder
             .Select(i => new BillLine(i.LineId, names.ShownItem(i.ItemId, i.ItemName), i.Quantity, i.SoldByWeight == true,
                 Options(i, names), i.Note, i.TotalPrice))
             .ToList();
-        var subtotal = R(lines.Sum(l => l.LineTotal));
+        var subtotal = Round2(lines.Sum(l => l.LineTotal));
         var discount = Num("discount");
         var rate = taxOnTop ? file.AddOnTax ?? 0 : 0;
-        var tax = R((subtotal - discount) * rate / 100);
+        var tax = Round2((subtotal - discount) * rate / 100);
         var (service, delivery, packaging, tip) = (Num("serviceFee"), Num("deliveryFee"), Num("packagingFee"), file.TipAmount ?? 0);
-        var total = R(subtotal - discount + service + tax + delivery + packaging + tip);
+        var total = Round2(subtotal - discount + service + tax + delivery + packaging + tip);
         var diffs = new List<string>();
         if (discount > 0) diffs.Add("ManualDiscount");
         if (tax > 0) diffs.Add("Tax");
         if (delivery > 0) diffs.Add("Delivery");
         return new BillData(header, currency, lines, subtotal, discount, service, tax, rate > 0 ? $"Tax {rate:0.##} %" : null,
-            delivery, packaging, tip, total, R(file.Payments?.Sum(p => p.Amount) ?? 0), file.PosPayment?.PrecheckAt, diffs);
+            delivery, packaging, tip, total, Round2(file.Payments?.Sum(p => p.Amount) ?? 0), file.PosPayment?.PrecheckAt, diffs);
     }
 
     private static string? Options(OrderItem i, MenuNames names)
@@ -79,7 +79,7 @@ public static class BillBuilder
         return text.Length > 0 ? text : null;
     }
 
-    private static double R(double v) => Math.Round(v, 2, MidpointRounding.AwayFromZero);
+    private static double Round2(double v) => Math.Round(v, 2, MidpointRounding.AwayFromZero);
 }
 
 /// <summary>The caveat's texts: the sentence with the reasons filled in, and each reason's text by code.</summary>
