@@ -162,11 +162,11 @@ public static class FloorDecor
 /// </summary>
 public sealed class FloorViewport
 {
-    private readonly FloorRect _b;
+    private readonly FloorRect _bounds;
     private readonly double _pad, _fit, _start;
 
     private FloorViewport(FloorRect bounds, double width, double height, double pad, double fit, double start) =>
-        (_b, ViewportWidth, ViewportHeight, _pad, _fit, _start) = (bounds, width, height, pad, fit, start);
+        (_bounds, ViewportWidth, ViewportHeight, _pad, _fit, _start) = (bounds, width, height, pad, fit, start);
 
     public double ViewportWidth { get; }
     public double ViewportHeight { get; }
@@ -183,7 +183,7 @@ public sealed class FloorViewport
         return new(bounds, width, height, pad, fit, minTargetCells is { } c && c > 0 ? Math.Max(fit, minTargetPx / c) : fit);
     }
 
-    public FloorView Fit() => Focus(_b);
+    public FloorView Fit() => Focus(_bounds);
 
     /// <summary>The rect fitted and centred.</summary>
     public FloorView Focus(FloorRect r)
@@ -193,7 +193,7 @@ public sealed class FloorViewport
     }
 
     /// <summary>Fit-all, or the plan's top-left corner at the start scale when fitting makes tables too small.</summary>
-    public FloorView Start() => _start <= _fit ? Fit() : Clamp(new FloorView(_start, _pad - _b.X * _start, _pad - _b.Y * _start));
+    public FloorView Start() => _start <= _fit ? Fit() : Clamp(new FloorView(_start, _pad - _bounds.X * _start, _pad - _bounds.Y * _start));
 
     /// <summary>A remembered view, brought into this viewport's limits.</summary>
     public FloorView Keep(FloorView kept) => Clamp(kept);
@@ -217,7 +217,7 @@ public sealed class FloorViewport
         double Axis(double offset, double lo, double len, double size) => len * s + 2 * _pad <= size
             ? (size - len * s) / 2 - lo * s
             : Math.Clamp(offset, size - _pad - (lo + len) * s, _pad - lo * s);
-        return new FloorView(s, Axis(v.OffsetX, _b.X, _b.W, ViewportWidth), Axis(v.OffsetY, _b.Y, _b.H, ViewportHeight));
+        return new FloorView(s, Axis(v.OffsetX, _bounds.X, _bounds.W, ViewportWidth), Axis(v.OffsetY, _bounds.Y, _bounds.H, ViewportHeight));
     }
 }
 

@@ -114,14 +114,14 @@ public sealed class LocationsRepository(IS3Storing storage, SessionManager sessi
     private int _ownerCount;
 
     /// <summary>The owner's locations the staff member may work at.</summary>
-    public async Task<IReadOnlyList<LocationInfo>> FetchAsync(CancellationToken ctk)
+    public async Task<IReadOnlyList<LocationInfo>> FetchAsync(CancellationToken ct)
     {
         try
         {
-            var owner = await sessions.CurrentOwnerIdAsync(ctk).ConfigureAwait(false);
-            var all = (await LocalPoint.ReadAsync(storage, sessions.Brand.DataBucket, $"users/{owner}/locations.json", ctk).ConfigureAwait(false))
+            var owner = await sessions.CurrentOwnerIdAsync(ct).ConfigureAwait(false);
+            var all = (await LocalPoint.ReadAsync(storage, sessions.Brand.DataBucket, $"users/{owner}/locations.json", ct).ConfigureAwait(false))
                 .Deserialize<List<LocationInfo>>(GarvoraJson.Options) ?? [];
-            var allowed = await staffScope.AllowedLocationsAsync(ctk).ConfigureAwait(false);
+            var allowed = await staffScope.AllowedLocationsAsync(ct).ConfigureAwait(false);
             (_failed, _ownerCount) = (false, all.Count);
             return allowed is null ? all : all.Where(l => allowed.Contains(l.Id, StringComparer.OrdinalIgnoreCase)).ToList();
         }
@@ -274,12 +274,12 @@ public sealed class OrderPayment(OrdersMonitorController monitor, RemoteReceipt 
     public PayQuote? Quote(OrderSummary order, string method, double tip)
     {
         if (Location(order.LocationId) is not { } l) return null;
-        var sub = order.TotalAmount;
+        var subtotal = order.TotalAmount;
         var rate = l.TaxOnTop == true ? l.AddOnTax ?? 0 : 0;
-        var tax = Round2(sub * rate / 100);
-        var cash = method == "cash" ? Round2(sub * CashDiscountPercent(l.Id) / 100) : 0;
-        var paid = order.PaymentStatus == "paid" ? sub + tax + (order.TipAmount ?? 0) : 0;
-        var bill = Round2(sub + tax + tip);
+        var tax = Round2(subtotal * rate / 100);
+        var cash = method == "cash" ? Round2(subtotal * CashDiscountPercent(l.Id) / 100) : 0;
+        var paid = order.PaymentStatus == "paid" ? subtotal + tax + (order.TipAmount ?? 0) : 0;
+        var bill = Round2(subtotal + tax + tip);
         return new PayQuote(bill, cash, Round2(Math.Max(0, bill - cash - paid)), 0, paid, tax,
             rate > 0 ? $"Tax {rate:0.##} %" : null, tip);
     }

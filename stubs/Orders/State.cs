@@ -507,8 +507,8 @@ public sealed class OrdersMonitorController
             _acked.RemoveWhere(id => !rows.Any(o => o.OrderId == id && o.WaiterCallActive));
             var now = _clock();
             var acceptance = _policy is null ? new Dictionary<string, AcceptanceVerdict>()
-                : rows.Select(o => (o.OrderId, V: _policy.Judge(o, ui.Locations, now))).Where(x => x.V is not null)
-                    .ToDictionary(x => x.OrderId, x => x.V!);
+                : rows.Select(o => (o.OrderId, Verdict: _policy.Judge(o, ui.Locations, now))).Where(x => x.Verdict is not null)
+                    .ToDictionary(x => x.OrderId, x => x.Verdict!);
             next = ui with
             {
                 Orders = rows,

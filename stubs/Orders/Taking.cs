@@ -118,7 +118,7 @@ public static class TakingLogic
 
     /// <summary>A new order of the ticket: at the table (dine-in) or without one (pickup), by me.</summary>
     public static JsonObject CreatePayload(string id, IReadOnlyList<TicketLine> lines, string nowIso, string locale, TableCode? table,
-        string? notes, int? guests, StaffIdentity? me, double? addOnTax, string currencyOf, GuestAllergy? guestAllergy = null) =>
+        string? notes, int? guests, StaffIdentity? me, double? addOnTax, string currency, GuestAllergy? guestAllergy = null) =>
         new()
         {
             ["orderId"] = id,
@@ -131,7 +131,7 @@ public static class TakingLogic
             ["notes"] = notes,
             ["guests"] = guests,
             ["locale"] = locale,
-            ["currency"] = currencyOf,
+            ["currency"] = currency,
             ["addOnTax"] = addOnTax,
             ["waiter"] = me is null ? null : new JsonObject { ["sub"] = me.Sub, ["name"] = me.Name },
             ["guestAllergy"] = GuestAllergies.Normalize(guestAllergy) is { } a ? JsonSerializer.SerializeToNode(a, GarvoraJson.Options) : null,
