@@ -296,7 +296,7 @@ public sealed class WorkWindow : Window
         DockPanel.SetDock(header, Dock.Top);
         overlay.Children.Add(header);
         overlay.Children.Add(host);
-        _log.Info("session", "вход отвергнут посреди работы — вход поверх экрана (EM-62c)");
+        _log.Info("session", "вход отвергнут посреди работы — вход поверх экрана");
         // Pushed rather than navigated: Navigate would clear the stack and reset _reauth.
         Push(overlay, "sign-in-reauth");
     }
